@@ -12,6 +12,7 @@ public class AdController : Galnovia.Helpers.MonoSingleton<AdController>, ICorou
 {
     private const string AD_UNIT_ID = "YOUR_ADMOB_APP_ID";
     private const string REWARDED_AD_UNIT = "YOUR_REWARDED_AD_UNIT_ID";
+    private const string INTERSTITIAL_AD_UNIT = "YOUR_INTERSTITIAL_AD_UNIT_ID";
 
     private Adverts _adverts;
     public override void Init()
@@ -40,6 +41,11 @@ public class AdController : Galnovia.Helpers.MonoSingleton<AdController>, ICorou
     public void ShowRewarded(string source, Action onComplete, Action onClosed, Action onFailed, Action onLoaded, Action onOpened = null)
     {
         _adverts.ShowRewarded(REWARDED_AD_UNIT, source, onComplete, onClosed, onFailed, onLoaded, onOpened);
+    }
+
+    public void ShowInterstitial()
+    {
+        _adverts.ShowInterstitial(INTERSTITIAL_AD_UNIT, null, null, null);
     }
 
     Coroutine ICoroutable.StartCoroutine(IEnumerator routine)

@@ -34,6 +34,13 @@ public class AdsDisplayer
     #region Rewarded
     public void ShowRewarded(string source, Action onComplete, Action onClosed, Action onFailed)
     {
+        KillLoadingRewardedPopup();
+        _loadingRewardedPopup = MergePopupManager.Instance.ShowGenericPopup(MergePopupManager.MergePopupManagerGenericPopupSound.POSITIVE, "LOADING", "Loading video...");
+        AdController.Instance.ShowRewarded(source,
+            () => { RewardGranted(); onComplete?.Invoke(); },
+            () => { RewardClosed(); onClosed?.Invoke(); },
+            () => { RewardFailed(); onFailed?.Invoke(); },
+            KillRewardLoading);
     }
     #endregion
 
@@ -46,12 +53,19 @@ public class AdsDisplayer
         {
             return;
         }
+
+        KillInterstitial();
+        _commercialBreakPopup = MergePopupManager.Instance.ShowGenericPopup(MergePopupManager.MergePopupManagerGenericPopupSound.POSITIVE, "COMMERCIAL BREAK", "An ad is coming up...");
+        _interstitialCoroutine = _coroutinesHost.StartCoroutine(InterstitialCoroutine());
     }
 
     private IEnumerator InterstitialCoroutine()
     {
         // Waits 0.8 seconds of scaled time, so a time scale of zero holds the coroutine here.
         yield return new WaitForSeconds(.8f);
+        KillCommercialBreakPopup();
+        _interstitialCoroutine = null;
+        AdController.Instance.ShowInterstitial();
     }
 
     private void KillInterstitial()

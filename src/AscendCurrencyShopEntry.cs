@@ -31,7 +31,9 @@ public class AscendCurrencyShopEntry : MonoBehaviour
 
     public void Evt_Clicked()
     {
-        // The result is ignored, and the texts are not refreshed here after a level up.
-        _myScriptable.AttemptLevelUp();
+        if (_myScriptable.AttemptLevelUp())
+        {
+            SetupAscendCurrencyShopEntry(_myScriptable);
+        }
     }
 }

@@ -502,6 +502,42 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
             Debug.LogError("Can't ascend, level not enough");
             return;
         }
+
+        AddAscendCurrency(ProgressInfo.CurrentAscendLevel.AscendCurrency);
+        _currentAscend++;
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_ASCEND_LEVEL, _currentAscend);
+
+        _goldAmount = 0;
+        _currentWorld = 0;
+        _currentFightLevel = 0;
+        _currentFightLevelInWorld = 0;
+        _currentWave = 0;
+        _currentWaveInLevel = 0;
+        _currentEncounter = 0;
+        _currentEncounterInWave = 0;
+        _playerExperience = 0;
+        _tilesBought = 0;
+        ObscuredPrefs.SetDouble(PREFSNAME_GOLD_AMOUNT, _goldAmount);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_WORLD, _currentWorld);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_FIGHT_LEVEL, _currentFightLevel);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_FIGHT_LEVEL_IN_WORLD, _currentFightLevelInWorld);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_WAVE, _currentWave);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_WAVE_IN_LEVEL, _currentWaveInLevel);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_ENCOUNTER, _currentEncounter);
+        ObscuredPrefs.SetInt(PREFSNAME_CURRENT_ENCOUNTER_IN_WAVE, _currentEncounterInWave);
+        ObscuredPrefs.SetDouble(PREFSNAME_PLAYER_EXPERIENCE, _playerExperience);
+        ObscuredPrefs.SetInt(PREFSNAME_TILES_BOUGHT, _tilesBought);
+        SetStartLevel(0);
+
+        _currentMergeManager.AscendUp();
+
+        // Starts over from the save, as a fresh launch would.
+        Destroy(_currentFightManager.gameObject);
+        Destroy(_currentMergeManager.gameObject);
+        Destroy(_currentInGameUI.gameObject);
+        Destroy(ProgressInfo.Instance.gameObject);
+        Destroy(Instance.gameObject);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(0);
     }
 
     /// <summary>
@@ -520,6 +556,7 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
     {
         _previousAscendCurrencyAmount = _ascendCurrencyAmount;
         _ascendCurrencyAmount += amount;
+        ObscuredPrefs.SetDouble(PREFSNAME_ASCEND_CURRENCY_AMOUNT, _ascendCurrencyAmount);
         if (_currentInGameUI != null)
         {
             _currentInGameUI.UpdateAscendCurrency(_previousAscendCurrencyAmount, _ascendCurrencyAmount, true);
@@ -531,5 +568,9 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
         _previousAscendCurrencyAmount = _ascendCurrencyAmount;
         _ascendCurrencyAmount -= payAmount;
         ObscuredPrefs.SetDouble(PREFSNAME_ASCEND_CURRENCY_AMOUNT, _ascendCurrencyAmount);
+        if (_currentInGameUI != null)
+        {
+            _currentInGameUI.UpdateAscendCurrency(_previousAscendCurrencyAmount, _ascendCurrencyAmount, true);
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Galnovia.LoadingManagement;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -656,6 +655,13 @@ public class InGameUIManager : MonoBehaviour
 
     public void PlayNotEnoughMoneyAnim()
     {
+        for (int i = 0; i < _CurrentGoldAnimator.Length; i++)
+        {
+            if (_CurrentGoldAnimator[i].gameObject.activeInHierarchy)
+            {
+                _CurrentGoldAnimator[i].SetTrigger("NotEnoughMoney");
+            }
+        }
     }
 
     public void SetShopMergableItemsForAdverts(List<string> items)

@@ -1,5 +1,4 @@
 using System.Collections;
-using LogicExtensions;
 using UnityEngine;
 using UnityEngine.UI;
 

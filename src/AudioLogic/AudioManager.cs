@@ -50,6 +50,7 @@ namespace AudioLogic
                 // Keeps the manager alive across scene loads, so the static pool and the priority
                 // sources persist between scenes.
                 DontDestroyOnLoad(Instance);
+                LoadSettings();
             }
             // If instance already exists and it's not this:
             else
@@ -379,12 +380,20 @@ namespace AudioLogic
                 SaveSettings();
         }
 
+        const string PREFSNAME_SOUND_ON = "_soundOn";
+        const string PREFSNAME_MUSIC_ON = "_musicOn";
+
         public static void LoadSettings()
         {
+            _soundOn = PlayerPrefs.GetInt(PREFSNAME_SOUND_ON, 1) == 1;
+            _musicOn = PlayerPrefs.GetInt(PREFSNAME_MUSIC_ON, 1) == 1;
         }
 
         public static void SaveSettings()
         {
+            PlayerPrefs.SetInt(PREFSNAME_SOUND_ON, _soundOn ? 1 : 0);
+            PlayerPrefs.SetInt(PREFSNAME_MUSIC_ON, _musicOn ? 1 : 0);
+            PlayerPrefs.Save();
         }
     }
 }

@@ -4,7 +4,6 @@ namespace Fight
 	using System.Collections.Generic;
 	using Galnovia.Pooling;
 	using UnityEngine;
-	using UnityEngine.Serialization;
 
 	public class FightManager : MonoBehaviour
 	{
@@ -769,7 +768,7 @@ namespace Fight
 
 		public void SpawnExperienceComm(bool fromMergingNewItem, Vector3 position)
 		{
-			((_ExpUpCommPoolController.GetObject(true) as ExpUpComm).SetupExpUpComm(fromMergingNewItem, position, fromMergingNewItem ? GameLogic.CurrentInGameUI.ExpTargetMergeWorldPoint : GameLogic.CurrentInGameUI.ExpTargetFightWorldPoint, _ExpUpCommDelayTime, _ExpUpCommFlyTime));
+			(_ExpUpCommPoolController.GetObject(true) as ExpUpComm).SetupExpUpComm(fromMergingNewItem, position, fromMergingNewItem ? GameLogic.CurrentInGameUI.ExpTargetMergeWorldPoint : GameLogic.CurrentInGameUI.ExpTargetFightWorldPoint, _ExpUpCommDelayTime, _ExpUpCommFlyTime);
         }
         #endregion
 

@@ -82,7 +82,7 @@ namespace Fight
             if (_currentWeapon != null)
             {
                 _currentWeapon.TurnOff();
-                Destroy(_currentWeapon, 5);
+                Destroy(_currentWeapon.gameObject, 5);
             }
 
             // The prefab must have a ProtagonistWeaponAppearance component; its pose is reset to

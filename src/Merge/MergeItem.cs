@@ -1,6 +1,5 @@
 using System.Collections;
 using Galnovia.Helpers;
-using LogicExtensions;
 using UnityEngine;
 using Action = System.Action;
 using UnityEngine.UI;

@@ -699,13 +699,13 @@ namespace Merge
 				for (int c = 0; c < columns; c++)
 				{
 					MergeCellVO cell = _core.GetMergeCellVOAt(r, c);
-					// Cells of type NONE get no tile. Only types ordered after ITEM in the enum
-					// are spawned here.
+					// Cells of type NONE get no tile. ITEM and the types ordered after it in the
+					// enum are spawned here.
 					if (cell.type != MergeCellType.NONE) {
 						MergeTile newTile = _Map.AddNewTile(r, c, true);
 						tiles[r, c] = new MergeGameTile(new MergeGridPosition(r, c), newTile, null);
 					}
-					if (cell.type > MergeCellType.ITEM) {
+					if (cell.type >= MergeCellType.ITEM) {
 						// Passing false skips SetItemInCell, because the core already holds this
 						// cell.
 						SpawnSpecificItem(r, c, cell, false);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using DG.Tweening;
-using BreakInfinity;
 using Merge;
 using System;
 

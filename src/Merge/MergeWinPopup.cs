@@ -1,4 +1,3 @@
-using Galnovia.Media;
 using UnityEngine;
 
 namespace Merge

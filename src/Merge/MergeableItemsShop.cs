@@ -88,13 +88,13 @@ namespace Merge
 
                 vos.Add(new ShopItemVO(
                     id: item.ItemName,
-                    name: item.ItemName,
-                    categoryName: CATEGORY_NAME,
+                    itemName: item.ItemName,
+                    category: CATEGORY_NAME,
                     price: -1,      // will be calculated
-                    level: i,
+                    requiredLevel: i,
                     xpPoints: 0,
-                    disableOnMaxLevel: false,
-                    maxLevel: int.MaxValue
+                    isAlreadyOwned: false,
+                    numAvailable: int.MaxValue
                 ));
             }
 
