@@ -53,7 +53,7 @@ namespace MergeFight.Example {
                 var animator = go.AddComponent<Animator>().Clip("Drop", 0.4f, "Evt_OnItemDrop");
                 var shadow = Renderer("ChestShadow", go, "ChestShadow", 99, chest);
                 var icon = Renderer("Icon", go, null, chest ? MergeItem.SORTING_ORDER_BOXDROP : MergeItem.SORTING_ORDER_NORMAL);
-                var damage = Wire.Add<Text>("DamageText", go);
+                var damage = Wire.Add<Text>("ItemDamageText", go);
                 damage.gameObject.layer = ViewLayer;
                 Wire.Add<MergeItem>(go, ("_Renderer", icon), ("_Animator", animator), ("_Collider", collider),
                     ("_ParticleSystem", EvolveParticle), ("_BoxParticleSystem", BoxParticle), ("_BonusParticleSysem", BonusParticle),

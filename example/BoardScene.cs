@@ -12,7 +12,6 @@ namespace MergeFight.Example {
             var spawn = Wire.Obj("Items", root);
             var cameraObject = Wire.Obj("MergeCamera", root, new Vector3(1f, 1.9f, -10f));
             var camera = cameraObject.AddComponent<Camera>();
-            camera.orthographic = true;
             camera.orthographicSize = 4f;
             var cameraController = Wire.Add<MergeCameraController>(cameraObject, ("_Camera", camera), ("_MergeManager", manager),
                 ("_RaycastLayermask", (LayerMask)(1 << BoardPrefabs.ItemLayer)));

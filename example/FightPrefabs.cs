@@ -14,7 +14,7 @@ namespace MergeFight.Example {
 
         public static void Create() {
             _made.Clear();
-            Floater = Prefab("DamageFloater", go => Add<DamageFloater>(go, ("_MainAnimator", Add<Animator>(go).Clip(null, 0.8f, "Evt_Finished")), ("_Text", Add<Text>("Text", go))));
+            Floater = Prefab("DamageFloater", go => Add<DamageFloater>(go, ("_MainAnimator", Add<Animator>(go).Clip(null, 0.8f, "Evt_Finished")), ("_Text", Add<Text>("DamageFloaterText", go))));
             DeathParticle = Prefab("DeathParticle", go => { Add<ParticleSystem>(go); Add<Animator>(go).Clip(null, 1f); go.SetActive(false); });
             Coin = Prefab("Coin", go => {
                 go.layer = CoinLayer;

@@ -40,12 +40,12 @@ namespace MergeFight.Example {
             try {
                 switch (words[0]) {
                     case "wait": Engine.Run(Parse<float>(words, 1)); break;
-                    case "call": Call(words[1], words.Skip(2).ToArray()); break;
-                    case "press": Press(string.Join(" ", words.Skip(1))); break;
+                    case "call": Call(Parse<string>(words, 1), words.Skip(2).ToArray()); break;
+                    case "press": Press(words.Skip(1).ToList()); break;
                     case "tap": Tap(Parse<int>(words, 1), Parse<int>(words, 2)); break;
                     case "drag": Drag(Parse<int>(words, 1), Parse<int>(words, 2), Parse<int>(words, 3), Parse<int>(words, 4)); break;
                     case "collect": Collect(); break;
-                    case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Engine.Frame(); break;
+                    case "key": Engine.PressKey(Parse<KeyCode>(words, 1)); Engine.Frame(); break;
                     case "pause": Engine.SendApplicationPause(true); break;
                     case "resume": Engine.SendApplicationPause(false); break;
                     case "screen": PrintScreen(); break;
@@ -110,14 +110,35 @@ namespace MergeFight.Example {
             var parameters = method.GetParameters();
             var values = parameters.Select((p, i) => i < args.Length ? ConvertArg(args[i], p.ParameterType) : p.DefaultValue).ToArray();
             object result = null;
-            try {
-                result = method.Invoke(instance, values);
+            Deliver(() => {
+                try {
+                    result = method.Invoke(instance, values);
+                }
+                catch (TargetInvocationException e) {
+                    throw e.InnerException;
+                }
+            });
+            if (method.ReturnType != typeof(void)) Console.WriteLine("= " + Format(result));
+        }
+
+        static string Format(object value) {
+            if (value == null) return "null";
+            if (value is UnityEngine.Object o) return o ? o.name : "null";
+            var type = value.GetType();
+            if (type.IsPrimitive || type.IsEnum || value is string || value is decimal || value is DateTime) return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+            return "{" + string.Join(", ", type.GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0)
+                .Select(p => { try { return p.Name + "=" + System.Convert.ToString(p.GetValue(value), CultureInfo.InvariantCulture); } catch (Exception) { return p.Name + "=?"; } })) + "}";
+        }
+
+        // Hands a UI event to the scene's event system and runs frames until its Update has delivered it.
+        static void Deliver(Action action) {
+            PhoneEventSystem.Pending.Clear();
+            PhoneEventSystem.Pending.Enqueue(action);
+            for (int i = 0; i < 60 && PhoneEventSystem.Pending.Count > 0; i++) Engine.Frame();
+            if (PhoneEventSystem.Pending.Count > 0) {
+                PhoneEventSystem.Pending.Clear();
+                throw new CommandException("no event system in the scene");
             }
-            catch (TargetInvocationException e) {
-                Debug.LogException(e.InnerException);
-            }
-            if (method.ReturnType != typeof(void)) Console.WriteLine("= " + result);
-            Engine.Frame();
         }
 
         static Type FindType(string name) {
@@ -132,14 +153,26 @@ namespace MergeFight.Example {
 
         static bool Active(Component c) => c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled);
 
-        // press <object name>: the first active Button on an object of that name.
-        static void Press(string name) {
-            var button = Engine.FindAll<Button>().FirstOrDefault(b => b.gameObject.name == name && Active(b))
-                ?? throw new CommandException("no active button " + name);
+        // press <object name> [n]: the first (or n-th) active Button on an object of that name, else the one labelled so.
+        static void Press(List<string> words) {
+            int n = 1;
+            if (words.Count > 1 && int.TryParse(words[words.Count - 1], out var index)) {
+                n = index;
+                words.RemoveAt(words.Count - 1);
+            }
+            var name = string.Join(" ", words);
+            var buttons = Engine.FindAll<Button>().Where(Active).ToList();
+            var named = buttons.Where(b => b.gameObject.name == name).ToList();
+            if (named.Count == 0) named = buttons.Where(b => Label(b) == name).ToList();
+            if (n < 1 || n > named.Count) throw new CommandException(named.Count == 0 ? "no active button " + name : "only " + named.Count + " active buttons " + name);
+            var button = named[n - 1];
             if (!button.interactable) throw new CommandException("button " + name + " is not interactable");
-            button.onClick.Invoke();
-            Engine.Frame();
+            Deliver(() => button.onClick.Invoke());
         }
+
+        static string Label(Button button) =>
+            Engine.FindAll<Text>().Where(t => Active(t) && Inside(t.transform, button.transform)).Select(t => t.text)
+                .Concat(Engine.FindAll<TextMeshProUGUI>().Where(t => Active(t) && Inside(t.transform, button.transform)).Select(t => t.text)).FirstOrDefault();
 
         // The finger: a touch (with the mouse that Unity simulates from it) held for the given frames.
         static void Finger(Vector3 point, TouchPhase phase, int frames = 1) {
@@ -173,11 +206,11 @@ namespace MergeFight.Example {
             var overlay = ui == null ? null : typeof(InGameUIManager).GetField("_DragToMerge", Members)?.GetValue(ui) as Animator;
             bool onOverlay = overlay != null && overlay.gameObject.activeInHierarchy;
             Finger(from, TouchPhase.Began);
-            if (onOverlay) ui.Evt_TutorialDragToMergePointerDown();
+            if (onOverlay) Deliver(ui.Evt_TutorialDragToMergePointerDown);
             Finger(from, TouchPhase.Stationary, 8);
             for (int i = 1; i <= 15; i++) Finger(Vector3.Lerp(from, to, i / 15f), TouchPhase.Moved);
             Finger(to, TouchPhase.Stationary, 5);
-            if (onOverlay) ui.Evt_TutorialDragToMergePointerUp();
+            if (onOverlay) Deliver(() => ui.Evt_TutorialDragToMergePointerUp());
             Finger(to, TouchPhase.Ended);
         }
 
@@ -235,8 +268,25 @@ namespace MergeFight.Example {
                     else if (value is TextMeshProUGUI tmp && tmp) fields.Add((f.Name, tmp.text));
                 }
             }
-            var title = fields.FirstOrDefault(f => f.name.IndexOf("title", StringComparison.OrdinalIgnoreCase) >= 0);
-            return (title.text ?? fields.FirstOrDefault(f => !string.IsNullOrEmpty(f.text)).text ?? "").Replace("\n", "\\n");
+            var inside = Engine.FindAll<Text>().Where(t => Active(t) && Inside(t.transform, popup.transform)).Select(t => (name: t.gameObject.name, text: t.text))
+                .Concat(Engine.FindAll<TextMeshProUGUI>().Where(t => Active(t) && Inside(t.transform, popup.transform)).Select(t => (name: t.gameObject.name, text: t.text)));
+            bool IsTitle((string name, string text) f) => f.name.IndexOf("title", StringComparison.OrdinalIgnoreCase) >= 0;
+            var title = fields.Where(IsTitle).Concat(inside.Where(IsTitle)).Concat(fields).Where(f => !string.IsNullOrEmpty(f.text)).FirstOrDefault();
+            return (title.text ?? "").Replace("\n", "\\n");
+        }
+
+        static bool Inside(Transform t, Transform root) {
+            for (; t != null; t = t.parent) if (t == root) return true;
+            return false;
+        }
+    }
+
+    // The scene's event system: delivers the phone's presses to UI handlers in its Update, inside a frame, as Unity's does.
+    public class PhoneEventSystem : MonoBehaviour {
+        internal static readonly Queue<Action> Pending = new Queue<Action>();
+
+        void Update() {
+            while (Pending.Count > 0) Pending.Dequeue()();
         }
     }
 }

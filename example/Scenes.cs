@@ -39,6 +39,7 @@ namespace MergeFight.Example {
             Add<Text>("LoadingText", screen).text = "Loading...";
             Add<LoadingManager>(loading, ("_LoadingScreen", screen));
             Add<LoadCurrentWorld>("LoadCurrentWorld", null);
+            Add<PhoneEventSystem>("EventSystem", null);
         }
 
         static AudioSource MusicSource(string name, GameObject parent) {
@@ -57,6 +58,7 @@ namespace MergeFight.Example {
             UiScene.Build(world);
             Add<MergeTimeManager>("MergeTimeManager", null);
             Add<BackButtonLogic>("BackButtonLogic", null);
+            Add<PhoneEventSystem>("EventSystem", null);
         }
     }
 }

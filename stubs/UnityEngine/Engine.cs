@@ -52,7 +52,7 @@ namespace UnityEngine {
             Time.Advance(dt);
             var snapshot = _components.ToArray();
             foreach (var c in snapshot) {
-                if (c is Behaviour b && !b._started && Running(b)) {
+                if (c is Behaviour b && !b._started && Running(b) && !Doomed(b)) {
                     b._started = true;
                     Send(b, "Start");
                 }
@@ -69,6 +69,15 @@ namespace UnityEngine {
             _objects.RemoveAll(go => go._destroyed);
             _components.RemoveAll(c => c._destroyed);
             Input.EndFrame();
+        }
+
+        static bool Doomed(Behaviour b) {
+            for (Transform t = b._gameObject._transform; t != null; t = t._parent) {
+                if (t._gameObject._doomed) {
+                    return true;
+                }
+            }
+            return b._doomed;
         }
 
         public static void Run(float seconds) {
@@ -365,6 +374,7 @@ namespace UnityEngine {
         internal static void ScheduleDestroy(Object obj, float t) {
             if ((object)obj != null) {
                 _destroys.Add(new DestroyCall { target = obj, due = Time._time + t });
+                obj._doomed |= t <= 0;
             }
         }
 

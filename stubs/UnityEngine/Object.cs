@@ -12,6 +12,7 @@ namespace UnityEngine {
         readonly int _id = ++_nextId;
         internal string _name = "";
         internal bool _destroyed;
+        internal bool _doomed;
 
         public string name {
             get { return this is Component c && (object)c._gameObject != null ? c._gameObject._name : _name; }
