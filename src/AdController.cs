@@ -22,6 +22,7 @@ public class AdController : Galnovia.Helpers.MonoSingleton<AdController>, ICorou
 
         _adverts = new Adverts(AD_UNIT_ID, this, null, null, null);
         _adverts.PreloadRewarded(REWARDED_AD_UNIT);
+        _adverts.PreloadInterstitial(INTERSTITIAL_AD_UNIT);
         Debug.Log("Ads initialized");
     }
 

@@ -251,8 +251,9 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
             // enemy.
             if (_currentFightManager.CurrentEnemy.IsBoss)
             {
-                idleMoney /= _currentFightManager.PreviousEnemy.EnemyHP;
-                idleMoney *= (_currentFightManager.PreviousEnemy.LootGoldAmountMin + _currentFightManager.PreviousEnemy.LootGoldAmountMax) / 2d;
+                var previousEnemy = _currentFightManager.PreviousEnemy;
+                idleMoney /= previousEnemy.EnemyHP;
+                idleMoney *= (previousEnemy.LootGoldAmountMin + previousEnemy.LootGoldAmountMax) / 2d;
             }
             else
             {

@@ -23,7 +23,7 @@ namespace MergeFight.Tests {
         }
 
         [Theory]
-        [InlineData(7260, "2h 1min")]
+        [InlineData(5460, "1h 31min")]
         [InlineData(125, "2min 5s")]
         public void LabeledModeShowsHoursOnlyAboveAnHour(float seconds, string shown) {
             _timer.SetTimer(seconds, _text, MergeTimerDisplay.DisplayMode.labeled);
@@ -43,6 +43,28 @@ namespace MergeFight.Tests {
             Engine.Run(3);
             Assert.Equal("00:00:00", _text.text);
             Assert.Equal(1, finished);
+        }
+
+        [Fact]
+        public void TheCountdownRunsOnRealTimeWhileTheGameIsPaused() {
+            int finished = 0;
+            Time.timeScale = 0;
+            _timer.SetTimer(1, _text, MergeTimerDisplay.DisplayMode.digital, () => finished++);
+
+            Engine.Run(1.5f);
+
+            Assert.Equal(1, finished);
+        }
+
+        [Fact]
+        public void ATimerStartedWhenTheLastOneFinishesCanStillBeKilled() {
+            _timer.SetTimer(1, _text, MergeTimerDisplay.DisplayMode.digital, () => _timer.SetTimer(5, _text, MergeTimerDisplay.DisplayMode.digital));
+            Engine.Run(1.5f);
+
+            _timer.KillTimer();
+            Engine.Run(1);
+
+            Assert.Equal(string.Empty, _text.text);
         }
 
         [Fact]

@@ -87,12 +87,13 @@ namespace Merge
                 }
                 // Refreshed four times a second on real time, so pause and time scale don't affect
                 // it.
-                yield return new WaitForSeconds(0.25f);
+                yield return new WaitForSecondsRealtime(0.25f);
             } while (timeSinceStart < _totalSecsToLast);
 
-            _onFinishedHandler?.Invoke();
-
+            // Cleared first, so a timer that the handler starts keeps its handle.
             _timerCoroutine = null;
+
+            _onFinishedHandler?.Invoke();
         }
 
         private void DisplayTimeLeft(int timeLeftSeconds)
