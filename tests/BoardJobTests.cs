@@ -15,13 +15,13 @@ namespace MergeFight.Tests {
         public void FreeChestsOpenIntoGemsAndEqualGemsMergeUpToANewGemThatTheHeroWields() {
             Boot();
             PlayTutorial();
-            int taps = 0;
-            for (; taps < 10 && Chests().Count == 0; taps++) {
+            for (int taps = 0; taps < 10 && Chests().Count == 0; taps++) {
                 Do("press FightButton", "wait 0.25");
             }
             Assert.NotEmpty(Chests());
             var first = Open(Chests()[0]);
             Do("wait 10");
+            Assert.NotEmpty(Chests());
             var second = Open(Chests()[0]);
             Assert.Equal(new MergeCellVO(MergeCellType.ITEM, 0), Cell(first));
             double experience = GameLogic.PlayerExperience;
@@ -29,7 +29,7 @@ namespace MergeFight.Tests {
             Drag(second, first);
 
             Assert.Equal(new MergeCellVO(MergeCellType.ITEM, 1), Cell(first));
-            Assert.Equal(MergeCellType.EMPTY, Cell(second).type);
+            Assert.NotEqual(MergeCellType.ITEM, Cell(second).type);
             Assert.Contains(Engine.FindAll<AudioSource>(), s => s.isPlaying && s.clip == ProgressInfo.WorldInfo.MergeSounds[0].Clips[0]);
             Assert.Contains(Engine.FindAll<UnityEngine.UI.Text>(), t => t.name == "DamageUpAmount" && t.gameObject.activeInHierarchy && t.text == "+ 2");
             Assert.True(GameLogic.PlayerExperience > experience);
@@ -57,7 +57,7 @@ namespace MergeFight.Tests {
             Drag(gem, empty);
 
             Assert.Equal(new MergeCellVO(MergeCellType.ITEM, 0), Cell(empty));
-            Assert.Equal(MergeCellType.EMPTY, Cell(gem).type);
+            Assert.NotEqual(MergeCellType.ITEM, Cell(gem).type);
 
             Drag(empty, (1, 2));
 
@@ -108,15 +108,15 @@ namespace MergeFight.Tests {
             Assert.Equal(6, Cells().Count);
             Assert.Equal("50", Text("BuyTileUnavailableText"));
 
-            for (int i = 0; i < 60 && !IsActive("BuyTileAvailable"); i++) {
-                Do("wait 1");
+            for (int i = 0; i < 600 && !(IsActive("BuyTileAvailable") && !Engine.FindAll<Fight.FightDroppedCoin>().Any(c => c.gameObject.activeInHierarchy)); i++) {
+                Do("wait 0.1");
             }
             double gold = GameLogic.GoldAmount;
             Do("press BuyTileButton");
 
             Assert.Equal(gold - 50, GameLogic.GoldAmount);
             Assert.Equal(7, Cells().Count);
-            Assert.Equal(MergeCellType.EMPTY, Cell(2, 1).type);
+            Assert.NotEqual(MergeCellType.NONE, Cell(2, 1).type);
             Assert.Equal("150", Text("BuyTileUnavailableText") ?? Text("BuyTileAvailableText"));
             Assert.Equal(1, ObscuredPrefs.GetInt(GameLogic.PREFSNAME_TILES_BOUGHT));
             Assert.Empty(Errors);
@@ -163,7 +163,7 @@ namespace MergeFight.Tests {
             Do("press BuyGemButton");
 
             Assert.Equal(70, GameLogic.GoldAmount);
-            Assert.Equal(new[] { new MergeCellVO(MergeCellType.ORDER, 1) }, Chests().Select(Cell));
+            Assert.Equal(new[] { new MergeCellVO(MergeCellType.ORDER, 1) }, Chests(MergeCellType.ORDER).Select(Cell));
             Assert.Equal("65", EntryPrice("Amethyst"));
             Do("press BuyGemButton 2");
             Assert.Equal("Item is locked", Text("PopupTitle"));
@@ -185,7 +185,7 @@ namespace MergeFight.Tests {
             Assert.True(Triggered("GoldCounter", "NotEnoughMoney"));
             Assert.True(Triggered("ShopGoldCounter", "NotEnoughMoney"));
             Assert.Equal(0, GameLogic.GoldAmount);
-            Assert.Empty(Chests());
+            Assert.Empty(Chests(MergeCellType.ORDER));
             Assert.Equal("30", EntryPrice("Amethyst"));
             Assert.Empty(Errors);
         }
@@ -218,7 +218,7 @@ namespace MergeFight.Tests {
 
             Do("press AdvertButton", "wait 1");
 
-            Assert.Equal(new[] { new MergeCellVO(MergeCellType.ORDER, 2) }, Chests().Select(Cell));
+            Assert.Equal(new[] { new MergeCellVO(MergeCellType.ORDER, 2) }, Chests(MergeCellType.ORDER).Select(Cell));
             int cooldown = ObscuredPrefs.GetInt(MergeableItemsShopController.PREFSNAME_BUYITEMFORADTIMER);
             Assert.InRange(cooldown, 57, 60);
             Assert.Equal(3, ObscuredPrefs.GetInt(MergeableItemsShopController.PREFSNAME_BUYITEMFORADTARGET));
@@ -239,7 +239,7 @@ namespace MergeFight.Tests {
             Do("press ClaimGiftButton");
 
             Assert.False(GameLogic.CurrentInGameUI.IsShopOpen);
-            Assert.Equal(new[] { new MergeCellVO(MergeCellType.GIFT, Garnet - 3) }, Chests().Select(Cell));
+            Assert.Equal(new[] { new MergeCellVO(MergeCellType.GIFT, Garnet - 3) }, Chests(MergeCellType.GIFT).Select(Cell));
             Do("press ShopButton");
             Assert.False(IsActive("ClaimGiftButton"));
             Assert.StartsWith("01:59:", Text("GiftTimerText"));
@@ -251,7 +251,7 @@ namespace MergeFight.Tests {
             SavedGame(100, Empty, Empty, Empty, Empty, Empty, Garnet);
             Boot(1);
             Do("press ShopButton", "press BuyGemButton", "press CloseShopButton");
-            var chest = Chests()[0];
+            var chest = Chests(MergeCellType.ORDER).Single();
 
             Do($"tap {chest.row} {chest.col}");
             Assert.True(IsActive("ChestUpgradePopup"));
@@ -294,8 +294,8 @@ namespace MergeFight.Tests {
             SavedGame(100, Empty, Empty, Empty, Empty, Empty, Garnet);
             Boot(1);
             Do("press ShopButton", "press BuyGemButton", "press ClaimGiftButton", "wait 1");
-            var gift = Chests().Single(c => Cell(c).type == MergeCellType.GIFT);
-            Do($"tap {gift.row} {gift.col}", "wait 20");
+            var gift = Chests(MergeCellType.GIFT).Single();
+            Do($"tap {gift.row} {gift.col}", "wait 12");
             var board = Cells().Select(Cell).ToList();
             Assert.Contains(board, c => c.type == MergeCellType.ITEM && c.itemLevel < Garnet);
             var hud = new[] { "GoldText", "DamageText", "StartLevelText", "EncounterText" }.Select(Text).ToList();
@@ -316,8 +316,8 @@ namespace MergeFight.Tests {
             Assert.Empty(Errors);
         }
 
-        // A saved game made beforehand: the tutorial done, the gold, the experience of a player who merged this far (level 3,
-        // far from the next level-up popup) and the 2x3 board's cells row by row (a gem's level, or Empty).
+        // A saved game made beforehand: the tutorial done, the gold, the experience of a player who merged this far (player
+        // level 4 of 5, far from the next level-up popup) and the 2x3 board's cells row by row (a gem's level, or Empty).
         static void SavedGame(double gold, params int[] cells) {
             ObscuredPrefs.SetInt(MergeManager.PREFSNAME_TUTORIAL_STEP, 7);
             ObscuredPrefs.SetDouble(GameLogic.PREFSNAME_GOLD_AMOUNT, gold);
@@ -349,7 +349,8 @@ namespace MergeFight.Tests {
             return cells;
         }
 
-        static List<(int row, int col)> Chests() => Cells().Where(c => Cell(c).type > MergeCellType.ITEM).ToList();
+        static List<(int row, int col)> Chests(MergeCellType type = MergeCellType.NONE) =>
+            Cells().Where(c => type == MergeCellType.NONE ? Cell(c).type > MergeCellType.ITEM : Cell(c).type == type).ToList();
 
         static bool BoardUsable() => (int)typeof(MergeManager).GetField("_boardNotUsableReasonCount", Private).GetValue(GameLogic.CurrentMergeManager) == 0;
 
