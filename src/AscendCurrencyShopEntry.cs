@@ -34,6 +34,7 @@ public class AscendCurrencyShopEntry : MonoBehaviour
         if (_myScriptable.AttemptLevelUp())
         {
             SetupAscendCurrencyShopEntry(_myScriptable);
+            GameLogic.CurrentInGameUI.UpdateDamage();
         }
     }
 }

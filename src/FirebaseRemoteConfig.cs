@@ -52,8 +52,8 @@ public class FirebaseRemoteConfig : MonoBehaviour
     {
         // Kept across scene loads so the fetch callback and both events outlive the first scene.
         DontDestroyOnLoad(gameObject);
-        // Fetch starts in Awake, before Initialize has set defaults; FinishFetch logs from the
-        // defaults table and needs InitializeStandards to have run by then.
+        // FinishFetch logs from the defaults table, so the defaults are set before the first fetch.
+        InitializeStandards();
         FetchData();
     }
 
@@ -122,9 +122,10 @@ public class FirebaseRemoteConfig : MonoBehaviour
 
     private void FetchData()
     {
-        // The continuation runs whether the fetch fails or succeeds, and it may run off the main
+        // The continuation runs whether the fetch fails or succeeds, and Loom hands it to the main
         // thread; the fetched values are activated either way, so cached values become active.
-        System.Threading.Tasks.Task fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(ante => FinishFetch());
+        Loom.Initialize();
+        System.Threading.Tasks.Task fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(ante => Loom.QueueOnMainThread(FinishFetch));
     }
 
     private void FinishFetch()

@@ -56,6 +56,7 @@ namespace MergeFight.Tests {
             Assert.Equal("x1.5", Text("UpgradeLevel"));
             Assert.Equal("10", Text("UpgradePrice"));
             Assert.Equal(7.5, GameLogic.CurrentMergeManager.CurrentWeaponDamage);
+            Assert.Equal("8", Text("DamageText"));
 
             Do("press AscendUpgradeButton 1");
             Assert.Equal("5", Text("AscendCurrencyText"));

@@ -20,6 +20,9 @@ namespace MergeFight.Tests {
             }
             Assert.NotEmpty(Chests());
             var first = Open(Chests()[0]);
+            var unlockParticles = Engine.FindAll<ParticleSystem>().Select(p => p.name).Where(n => n.EndsWith("UnlockParticle(Clone)")).ToList();
+            Assert.Contains("BoxUnlockParticle(Clone)", unlockParticles);
+            Assert.DoesNotContain("BonusUnlockParticle(Clone)", unlockParticles);
             Do("wait 10");
             Assert.NotEmpty(Chests());
             var second = Open(Chests()[0]);

@@ -40,6 +40,9 @@ namespace MergeFight.Tests {
             PlayTutorial();
             var fight = GameLogic.CurrentFightManager;
             Assert.True(RunUntil(() => fight.CurrentEnemyHP < fight.CurrentEnemy.EnemyHP, 5, Fight));
+            var hitParticles = Engine.FindAll<HitParticle>().Where(p => p.gameObject.activeInHierarchy).ToList();
+            Assert.NotEmpty(hitParticles);
+            Assert.All(hitParticles, p => Assert.Equal(Enemies().Single().HitParticleTarget.position, p.transform.position));
             var shown = Floaters().Select(Value).ToList();
             Assert.InRange(fight.CurrentEnemy.EnemyHP - fight.CurrentEnemyHP, shown.Sum() - shown.Count * 0.5, shown.Sum() + shown.Count * 0.5);
             Assert.Equal((float)(fight.CurrentEnemyHP / fight.CurrentEnemy.EnemyHP), Find<Image>("EnemyHealthFill").fillAmount, 4);
@@ -77,6 +80,20 @@ namespace MergeFight.Tests {
                 Engine.Frame();
                 chestFromKill = GameLogic.CurrentEncounter > kills && Board().Count > items;
             }));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ANewEnemyTakesNoDamageUntilItHasWalkedIn() {
+            Boot();
+            PlayTutorial();
+            var fight = GameLogic.CurrentFightManager;
+            Assert.True(RunUntil(() => GameLogic.CurrentEncounter == 1, 30, Fight));
+            Assert.True(RunUntil(() => fight.CurrentEnemyHP == fight.CurrentEnemy.EnemyHP, 5));
+
+            Assert.False(RunUntil(() => fight.CurrentEnemyHP < fight.CurrentEnemy.EnemyHP, 0.9f, Fight));
+
+            Assert.True(RunUntil(() => fight.CurrentEnemyHP < fight.CurrentEnemy.EnemyHP, 5, Fight));
             Assert.Empty(Errors);
         }
 

@@ -15,6 +15,7 @@ using Xunit;
 namespace MergeFight.Tests {
     public class ServiceJobTests : GameTest {
         readonly ConcurrentQueue<string> _logs = new ConcurrentQueue<string>();
+        readonly int _mainThread = Environment.CurrentManagedThreadId;
 
         // Boots and waits (bounded) until Firebase has started, which happens a few frames after boot on a thread-pool
         // continuation queued to Loom, and until remote config has logged its values from the fetch that follows.
@@ -27,12 +28,13 @@ namespace MergeFight.Tests {
             bool initialized = false;
             Action onInitialized = () => initialized = true;
             FirebaseStartup.OnInitialized += onInitialized;
-            Application.logMessageReceived += (condition, stackTrace, type) => _logs.Enqueue(condition);
+            Application.logMessageReceived += (condition, stackTrace, type) =>
+                _logs.Enqueue((Environment.CurrentManagedThreadId == _mainThread ? "" : "off the main thread: ") + condition);
             Boot();
             SpinWait.SpinUntil(() => { Engine.Frame(); return initialized; }, TimeSpan.FromSeconds(10));
             FirebaseStartup.OnInitialized -= onInitialized;
             Assert.True(initialized);
-            Assert.True(SpinWait.SpinUntil(() => RemoteConfigLog() != null, TimeSpan.FromSeconds(10)));
+            Assert.True(SpinWait.SpinUntil(() => { Engine.Frame(); return RemoteConfigLog() != null; }, TimeSpan.FromSeconds(10)));
             File.Delete(file);
         }
 
@@ -120,6 +122,9 @@ namespace MergeFight.Tests {
             GameLogic.AdsDisplayer.ShowInterstitialAttempt();
             Engine.Run(2f);
             Adverts.OnInterstitialStartedEvent -= onInterstitial;
+
+            // Both fetches, the one from Awake and the one after Firebase starts, log every value on the main thread.
+            Assert.Equal(2, _logs.Count(l => l == RemoteConfigLog()));
 
             Assert.Equal("\nremoteConfig_enabled: false\nupgradeable_gift_enabled: true\nbonus_max_level: 9\nnum_boxes_to_bonus: 6" +
                 "\nbonus_max_level_offset: 4\nmergable_items_shop_level_offset: 3\nmergable_items_price_coefficient: 1.15" +

@@ -453,6 +453,7 @@ namespace Fight
 			}
 
 			_currentEnemyHP = encounter.EnemyHP;
+			_enemyReady = false;
 
 			if (encounter.IsBoss)
 			{
@@ -552,22 +553,17 @@ namespace Fight
         /// </summary>
         public void WeaponHit()
 		{
-			// On the first hit after a weapon change this only builds the particle pool, and no
-			// hit particle is shown for that hit. Slot 0 is not given SetupHitParticle.
+			// On the first hit after a weapon change the particle pool is built, then used on the same hit.
 			if (_currentlyActiveHitParticle[0] == null)
 			{
 				for (int i = 0; i < FightManager.HIT_PARTICLE_COUNT; i++)
 				{
 					_currentlyActiveHitParticle[i] = Instantiate(GameLogic.CurrentMergeManager.CurrentWeapon.HitParticlePrefab).GetComponent<HitParticle>();
 					_currentlyActiveHitParticle[i].transform.SetParent(this.transform, true);
-
-					if (i != 0)
-					{
-						_currentlyActiveHitParticle[i].SetupHitParticle();
-					}
+					_currentlyActiveHitParticle[i].SetupHitParticle();
 				}
 			}
-			else
+
 			{
 				// Same ring-buffer reuse as the projectiles, wrapping at HIT_PARTICLE_COUNT.
 				_currentlyActiveHitParticle[_currentlyActiveParticleCounter].UseHitParticle(_currentEnemyAppearance.HitParticleTarget.position);

@@ -229,11 +229,10 @@ namespace Merge
 
         public void UpgradeBonusToItem()
         {
-            // The type is set before ShowUnlockParticle, so it always sees ITEM and plays the
-            // bonus particles.
+            // The particle is chosen from the chest type, so it is shown before the type changes.
+            ShowUnlockParticle();
             _myMergeCellType = MergeCellType.ITEM;
             SetItem(Level, _myMergeCellType, _row, _column);
-            ShowUnlockParticle();
         }
 
         private void ShowUnlockParticle()
