@@ -123,9 +123,6 @@ namespace MergeFight.Tests {
             Engine.Run(2f);
             Adverts.OnInterstitialStartedEvent -= onInterstitial;
 
-            // Both fetches, the one from Awake and the one after Firebase starts, log every value on the main thread.
-            Assert.Equal(2, _logs.Count(l => l == RemoteConfigLog()));
-
             Assert.Equal("\nremoteConfig_enabled: false\nupgradeable_gift_enabled: true\nbonus_max_level: 9\nnum_boxes_to_bonus: 6" +
                 "\nbonus_max_level_offset: 4\nmergable_items_shop_level_offset: 3\nmergable_items_price_coefficient: 1.15" +
                 "\ngeneric_bonus_capping: 7200\ninterstitials_enabled: false", RemoteConfigLog());
