@@ -1,4 +1,3 @@
-using System.Reflection;
 using Fight;
 using Merge;
 using UnityEngine;
@@ -24,7 +23,7 @@ namespace MergeFight.Tests {
             Assert.Equal("1", Text("StartLevelText"));
             Assert.Equal("0 / 2", Text("EncounterText"));
             Assert.False(IsActive("AscendButton"));
-            var core = Core();
+            var core = Core;
             Assert.Equal((2, 3), (core.NumRows, core.NumColumns));
             Assert.Single(Engine.FindAll<GameLogic>());
             Assert.Single(Engine.FindAll<ProgressInfo>());
@@ -100,7 +99,7 @@ namespace MergeFight.Tests {
 
         // Waits for a free chest to drop on the board and taps it open.
         static void OpenAChest() {
-            var core = Core();
+            var core = Core;
             for (int i = 0; i < 30; i++) {
                 Do("wait 1");
                 for (int r = 0; r < core.NumRows; r++) {
@@ -114,10 +113,6 @@ namespace MergeFight.Tests {
                 }
             }
             Assert.Fail("no chest dropped");
-        }
-
-        static MergeLogicCore Core() {
-            return (MergeLogicCore)typeof(MergeManager).GetField("_core", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameLogic.CurrentMergeManager);
         }
     }
 }

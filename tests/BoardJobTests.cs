@@ -332,8 +332,6 @@ namespace MergeFight.Tests {
             }
         }
 
-        static MergeLogicCore Core => (MergeLogicCore)typeof(MergeManager).GetField("_core", Private).GetValue(GameLogic.CurrentMergeManager);
-
         static MergeCellVO Cell(int row, int col) => Core.GetMergeCellVOAt(row, col);
 
         static MergeCellVO Cell((int row, int col) cell) => Cell(cell.row, cell.col);

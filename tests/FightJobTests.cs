@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Fight;
 using Merge;
@@ -304,7 +303,7 @@ namespace MergeFight.Tests {
 
         // The board's occupied cells as the core holds them.
         static List<(string type, int row, int column, int level)> Board() {
-            var core = (MergeLogicCore)typeof(MergeManager).GetField("_core", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameLogic.CurrentMergeManager);
+            var core = Core;
             var cells = new List<(string, int, int, int)>();
             for (int r = 0; r < core.NumRows; r++) {
                 for (int c = 0; c < core.NumColumns; c++) {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Merge;
 using MergeFight.Example;
 using UnityEngine;
 
@@ -53,6 +55,10 @@ namespace MergeFight.Tests {
             }
             Do("wait 2");
         }
+
+        // The board's logic as the merge manager holds it.
+        protected static MergeLogicCore Core =>
+            (MergeLogicCore)typeof(MergeManager).GetField("_core", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameLogic.CurrentMergeManager);
 
         protected static T Find<T>() where T : Component {
             return Engine.FindAll<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Component, Behaviour, MonoBehaviour, Transform and RectTransform: the hierarchy, local and
 // world positions, enabling, coroutines and Invoke. Nothing is rendered.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -98,10 +97,10 @@ namespace UnityEngine {
 
         public Quaternion rotation {
             get { return _parent == null ? _localRotation : _parent.rotation * _localRotation; }
-            set { _localRotation = _parent == null ? value : Inverse(_parent.rotation) * value; }
+            set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 lossyScale => _parent == null ? _localScale : Mul(_parent.lossyScale, _localScale);
+        public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -131,30 +130,7 @@ namespace UnityEngine {
             if (f.sqrMagnitude < 1e-10f) {
                 return;
             }
-            f = f.normalized;
-            Vector3 r = Cross(worldUp, f);
-            if (r.sqrMagnitude < 1e-10f) {
-                r = Cross(Math.Abs(f.y) < 0.9f ? Vector3.up : Vector3.right, f);
-            }
-            r = r.normalized;
-            Vector3 u = Cross(f, r);
-            float trace = r.x + u.y + f.z, s;
-            if (trace > 0f) {
-                s = Mathf.Sqrt(trace + 1f) * 2f;
-                rotation = new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, s / 4f);
-            }
-            else if (r.x > u.y && r.x > f.z) {
-                s = Mathf.Sqrt(1f + r.x - u.y - f.z) * 2f;
-                rotation = new Quaternion(s / 4f, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
-            }
-            else if (u.y > f.z) {
-                s = Mathf.Sqrt(1f + u.y - r.x - f.z) * 2f;
-                rotation = new Quaternion((u.x + r.y) / s, s / 4f, (f.y + u.z) / s, (f.x - r.z) / s);
-            }
-            else {
-                s = Mathf.Sqrt(1f + f.z - r.x - u.y) * 2f;
-                rotation = new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, s / 4f, (r.y - u.x) / s);
-            }
+            rotation = Quaternion.LookRotation(f, worldUp);
         }
 
         internal void Attach(Transform parent) {
@@ -164,7 +140,7 @@ namespace UnityEngine {
         }
 
         internal Vector3 TransformPoint(Vector3 p) {
-            p = _localPosition + _localRotation * Mul(_localScale, p);
+            p = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
             return _parent == null ? p : _parent.TransformPoint(p);
         }
 
@@ -172,15 +148,9 @@ namespace UnityEngine {
             if (_parent != null) {
                 p = _parent.InverseTransformPoint(p);
             }
-            p = Inverse(_localRotation) * (p - _localPosition);
+            p = Quaternion.Inverse(_localRotation) * (p - _localPosition);
             return new Vector3(Div(p.x, _localScale.x), Div(p.y, _localScale.y), Div(p.z, _localScale.z));
         }
-
-        static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-
-        static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-
-        static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
     }

@@ -15,11 +15,6 @@ namespace UnityEngine {
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
-        public static Vector2 up => new Vector2(0f, 1f);
-        public static Vector2 down => new Vector2(0f, -1f);
-        public static Vector2 left => new Vector2(-1f, 0f);
-        public static Vector2 right => new Vector2(1f, 0f);
 
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
@@ -44,8 +39,6 @@ namespace UnityEngine {
         }
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
@@ -104,9 +97,6 @@ namespace UnityEngine {
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
-        public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
 
@@ -135,7 +125,6 @@ namespace UnityEngine {
         }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public static Vector3 Cross(Vector3 a, Vector3 b) {
@@ -191,25 +180,10 @@ namespace UnityEngine {
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis) {
-            Vector3 n = axis.normalized;
-            double half = angle * Mathf.Deg2Rad * 0.5;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-        }
-
-        public static Quaternion Euler(float x, float y, float z) {
-            return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
         public static Quaternion Inverse(Quaternion q) {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) {
             Vector3 f = forward.normalized;
@@ -245,39 +219,6 @@ namespace UnityEngine {
             }
             s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
             return new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-        }
-
-        public Vector3 eulerAngles {
-            get {
-                float m12 = 2f * (y * z - w * x);
-                float m02 = 2f * (x * z + w * y);
-                float m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z);
-                float m11 = 1f - 2f * (x * x + z * z);
-                float m00 = 1f - 2f * (y * y + z * z);
-                float m20 = 2f * (x * z - w * y);
-                double ax = Math.Asin(Math.Max(-1.0, Math.Min(1.0, -m12)));
-                double ay, az;
-                if (Math.Abs(m12) < 0.99999f) {
-                    ay = Math.Atan2(m02, m22);
-                    az = Math.Atan2(m10, m11);
-                } else {
-                    ay = Math.Atan2(-m20, m00);
-                    az = 0.0;
-                }
-                return new Vector3(WrapDegrees(ax), WrapDegrees(ay), WrapDegrees(az));
-            }
-            set {
-                this = Euler(value);
-            }
-        }
-
-        private static float WrapDegrees(double radians) {
-            double d = radians * Mathf.Rad2Deg % 360.0;
-            if (d < 0.0) {
-                d += 360.0;
-            }
-            return (float)d;
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) {
@@ -333,8 +274,6 @@ namespace UnityEngine {
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public override string ToString() {
             return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
