@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Fight;
 using Merge;
@@ -39,6 +40,9 @@ namespace MergeFight.Tests {
             PlayTutorial();
             var fight = GameLogic.CurrentFightManager;
             Assert.True(RunUntil(() => fight.CurrentEnemyHP < fight.CurrentEnemy.EnemyHP, 5, Fight));
+            var heroAnimator = typeof(ProtagonistAppearance).GetField("_MainAnimator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Hero());
+            var attackClips = (Dictionary<string, int>)typeof(Animator).GetField("_ints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(heroAnimator);
+            Assert.InRange(attackClips["Random"], 0, 4);
             var hitParticles = Engine.FindAll<HitParticle>().Where(p => p.gameObject.activeInHierarchy).ToList();
             Assert.NotEmpty(hitParticles);
             Assert.All(hitParticles, p => Assert.Equal(Enemies().Single().HitParticleTarget.position, p.transform.position));
@@ -83,10 +87,13 @@ namespace MergeFight.Tests {
         }
 
         [Fact]
-        public void ANewEnemyTakesNoDamageUntilItHasWalkedIn() {
+        public void AnEnemyTakesNoDamageWhileItDiesNorUntilTheNextHasWalkedIn() {
             Boot();
             PlayTutorial();
             var fight = GameLogic.CurrentFightManager;
+            Assert.True(RunUntil(() => fight.CurrentEnemyHP <= 0, 30, Fight));
+            double hp = fight.CurrentEnemyHP;
+            Assert.False(RunUntil(() => fight.CurrentEnemyHP != hp, 0.5f, Fight));
             Assert.True(RunUntil(() => GameLogic.CurrentEncounter == 1, 30, Fight));
             Assert.True(RunUntil(() => fight.CurrentEnemyHP == fight.CurrentEnemy.EnemyHP, 5));
 
@@ -100,14 +107,18 @@ namespace MergeFight.Tests {
         public void CollectSendsTheLyingCoinsToTheGoldCounterAtOnce() {
             Boot();
             PlayTutorial();
+            // 16 gold over 10 coins: nine of 1 and a last one of 7.
+            foreach (var (field, value) in new (string, object)[] { ("_LootGoldAmountMin", 16d), ("_LootGoldAmountMax", 17d), ("_LootGoldVisualCoinsAmountMin", 10), ("_LootGoldVisualCoinsAmountMax", 11) }) {
+                typeof(EnemyScriptable).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameLogic.CurrentFightManager.CurrentEnemy, value);
+            }
+            double gold = GameLogic.GoldAmount;
             Assert.True(RunUntil(() => Coins().Count > 0, 30, Fight));
             Engine.Run(0.45f);
-            double gold = GameLogic.GoldAmount;
 
             Do("collect", "wait 0.4");
 
             Assert.Empty(Coins());
-            Assert.True(GameLogic.GoldAmount > gold);
+            Assert.Equal(gold + 16, GameLogic.GoldAmount);
             Assert.Equal(GameLogic.GoldAmount.ToString(CultureInfo.InvariantCulture), Text("GoldText"));
             Assert.Empty(Errors);
         }
@@ -189,20 +200,20 @@ namespace MergeFight.Tests {
         public void AStartAfterTenMinutesAwayOpensTheIdleMoneyPopupAndClosingItPaysTheAmountInCoins() {
             Boot();
             PlayTutorial();
-            LeaveFor(30);
+            LeaveFor(23);
 
             Restart(1.5f);
 
             Assert.True(IsActive("IdleMoneyPopup"));
-            // 1800 s of 1 s attacks at 12 damage, times 1/60, over the goblin's 30 HP, times its 10 gold.
-            Assert.Equal("120", Text("IdleMoneyAmount"));
+            // 1380 s of 1 s attacks at 12 damage, times 1/60, over the goblin's 30 HP, times its 10 gold: coins of 5 and a last of 2.
+            Assert.Equal("92", Text("IdleMoneyAmount"));
             Assert.Equal("0", Text("GoldText"));
 
             Do("press IdleMoneyCloseButton", "collect", "wait 1");
 
             Assert.False(IsActive("IdleMoneyPopup"));
-            Assert.Equal(120, GameLogic.GoldAmount);
-            Assert.Equal("120", Text("GoldText"));
+            Assert.Equal(92, GameLogic.GoldAmount);
+            Assert.Equal("92", Text("GoldText"));
             Assert.Empty(Errors);
         }
 
@@ -220,7 +231,7 @@ namespace MergeFight.Tests {
 
             Assert.True(GameLogic.CurrentFightManager.CurrentEnemy.IsBoss);
             Assert.True(IsActive("IdleMoneyPopup"));
-            // 360 (as above) over the boss's 150 HP times its 60 gold would be 144; the encounter before it is a goblin (120) or an orc (112).
+            // 30 minutes give 360 (worked out as above) over the boss's 150 HP times its 60 gold would be 144; the encounter before it is a goblin (120) or an orc (112).
             Assert.Contains(Text("IdleMoneyAmount"), new[] { "120", "112" });
             Assert.Empty(Errors);
         }

@@ -78,12 +78,13 @@ namespace Fight {
 
             t = 0;
             eval = 0;
+            _from = transform.position;
             do {
 
                 t += Time.deltaTime;
                 eval = t / flyingTime;
                 // Vector3.Lerp clamps, so a curve outside 0..1 cannot overshoot the counter.
-                transform.position = Vector3.Lerp(landingPos, targetPos, _FlyPosCurve.Evaluate(eval));
+                transform.position = Vector3.Lerp(_from, targetPos, _FlyPosCurve.Evaluate(eval));
                 transform.localScale = _startScale * _FlyScaleCurve.Evaluate(eval);
                 yield return null;
             } while (eval < 1.0f);

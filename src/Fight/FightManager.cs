@@ -599,10 +599,11 @@ namespace Fight
 
 				GameLogic.CurrentInGameUI.SetHealthBar((float)(_currentEnemyHP/_currentEnemy.EnemyHP));
 
-				// HP can go below zero here. The enemy is only replaced after its death animation
-				// calls EnemyDeathAnimationFinished.
+				// HP can go below zero here. The enemy takes no more damage, and is only replaced
+				// after its death animation calls EnemyDeathAnimationFinished.
 				if (_currentEnemyHP <= 0)
 				{
+					_enemyReady = false;
 					_currentEnemyAppearance.DeathAnimation();
 
 					_currentEnemyDeathParticle.transform.position = _currentEnemyAppearance.HitParticleTarget.position;
@@ -748,7 +749,7 @@ namespace Fight
 			
 			for (int i = 0; i < 20; i++)
 			{
-				IdleMoneyDropLootGoldSingleCoin(perFrame);
+				IdleMoneyDropLootGoldSingleCoin(amount < perFrame ? amount : perFrame);
 
 				amount -= perFrame;
 
@@ -786,17 +787,17 @@ namespace Fight
 			if (visualCoins > amount)
 				visualCoins = (int) amount;
 
-			// Example: 25 gold over 10 coins gives RoundToInt(2.5) = 2 per coin. Nine coins carry
+			// Example: 25 gold over 10 coins gives FloorToInt(2.5) = 2 per coin. Nine coins carry
 			// 2 each (18), and the last coin carries the remaining 7, so the coins always add up
 			// to the full amount.
-			int perFrame = Mathf.RoundToInt(1f * (float) amount / visualCoins);
+			int perFrame = Mathf.FloorToInt(1f * (float) amount / visualCoins);
 			if (perFrame < 1)
 			{
 				Debug.LogError("Per frame lower than 1!");
 			}
 
 			// Every coin but the last gets perFrame. The last one is dropped below with whatever
-			// is left, which absorbs rounding in either direction.
+			// is left, which absorbs the rounding down.
 			for (int i = 0; i < visualCoins - 1; i++)
 			{
 				EnemyDropLootGoldSingleCoin(perFrame);

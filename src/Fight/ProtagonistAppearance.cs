@@ -48,9 +48,8 @@ namespace Fight
         // start attack animation
         public void Attack()
         {
-            // The Animator reads "Random" to choose among the attack clips; this sets the clip
-            // count.
-            _MainAnimator.SetInteger("Random", _RandomAttackAnimationsCount);
+            // The Animator reads "Random" to choose among the attack clips; this picks one of them.
+            _MainAnimator.SetInteger("Random", Random.Range(0, _RandomAttackAnimationsCount));
             _MainAnimator.SetBool("Attack", true);
 
             _energyPowerTarget += _EnergyPerAttack;
@@ -96,7 +95,7 @@ namespace Fight
         public void StartAutoAttackAnimation()
         {
             // Same parameters as Attack, but it adds no energy.
-            _MainAnimator.SetInteger("Random", _RandomAttackAnimationsCount);
+            _MainAnimator.SetInteger("Random", Random.Range(0, _RandomAttackAnimationsCount));
             _MainAnimator.SetBool("Attack", true);
         }
         // end auto attack animation

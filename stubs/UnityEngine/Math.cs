@@ -309,6 +309,7 @@ namespace UnityEngine {
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
 
         public static float Clamp(float value, float min, float max) {
             if (value < min) {
