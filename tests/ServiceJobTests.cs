@@ -9,6 +9,7 @@ using AudioLogic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Galnovia.Ads;
 using GameAnalyticsSDK;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
 
@@ -185,6 +186,64 @@ namespace MergeFight.Tests {
             Do("press OOH...");
             Assert.Empty(PopupTitles());
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ARewardedAdAskedForWhileItsPreloadIsStillLoadingPlaysOnceWithoutAFailure() {
+            Boot();
+            var calls = new List<string>();
+            var failures = new List<string>();
+            Action<string> onFailed = failures.Add;
+            // On a phone the preload's ad arrives later: its loaded handler still waits on the shared rewarded ad.
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var adverts = (Adverts)typeof(AdController).GetField("_adverts", flags).GetValue(AdController.Instance);
+            typeof(Adverts).GetField("_isRewardedLoaded", flags).SetValue(adverts, false);
+            typeof(Adverts).GetField("_isRewardedPreloading", flags).SetValue(adverts, true);
+            typeof(Adverts).GetField("_rewardedPreloadingEventsAdded", flags).SetValue(adverts, true);
+            RewardBasedVideoAd.Instance.OnAdLoaded += (EventHandler<EventArgs>)Delegate.CreateDelegate(typeof(EventHandler<EventArgs>), adverts, "OnRewardedPreloadingFinished");
+
+            Adverts.OnRewardedFailedEvent += onFailed;
+            GameLogic.AdsDisplayer.ShowRewarded("test", () => calls.Add("completed"), () => calls.Add("closed"), () => calls.Add("failed"));
+            RewardBasedVideoAd.Instance.LoadAd(new AdRequest.Builder().Build(), "YOUR_REWARDED_AD_UNIT_ID");
+            Engine.Run(0.1f);
+            Adverts.OnRewardedFailedEvent -= onFailed;
+
+            Assert.Equal(new[] { "completed", "closed" }, calls);
+            Assert.Empty(failures);
+            Assert.Empty(PopupTitles());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AnInterstitialOfAnotherUnitFailingToLoadLeavesTheShownOneToClose() {
+            Boot();
+            int finished = 0;
+            Action onFinished = () => finished++;
+            var adverts = new Adverts("app", AdController.Instance);
+            adverts.PreloadInterstitial("first");
+            adverts.PreloadInterstitial("second");
+            var second = (InterstitialAd)typeof(Adverts).GetMethod("GetInterstitial", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(adverts, new object[] { "second" });
+            var secondFailed = (EventHandler<AdFailedToLoadEventArgs>)typeof(InterstitialAd).GetField("OnAdFailedToLoad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(second);
+            Action onOpened = () => secondFailed(second, new AdFailedToLoadEventArgs { Message = "No fill" });
+
+            Adverts.OnInterstitialOpenedEvent += onOpened;
+            Adverts.OnInterstitialFinishedEvent += onFinished;
+            adverts.ShowInterstitial("first", () => { }, () => { }, null);
+            Engine.Run(0.1f);
+            Adverts.OnInterstitialOpenedEvent -= onOpened;
+            Adverts.OnInterstitialFinishedEvent -= onFinished;
+
+            Assert.Equal(1, finished);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ABannerAskedForBeforeAnyIsLoadedIsNotLeftHidden() {
+            var adverts = new Adverts("app", null);
+
+            adverts.ShowBannerAdvert("banner");
+
+            Assert.False(adverts.IsBannerHidden());
         }
 
         [Fact]

@@ -125,16 +125,16 @@ namespace Galnovia.Ads
 
 		public void ShowInterstitial(string adUnitID, Action onFinished, Action onFailed, Action onOpened)
         {
-            _onInterstitialFinished = onFinished;
-			_onInterstitialFailed = onFailed;
-			_onInterstitialOpened = onOpened;
-			_interstitialAd = GetInterstitial(adUnitID);
-			
 			if (_adDisplayed)
 			{
 				return;
 			}
 
+            _onInterstitialFinished = onFinished;
+			_onInterstitialFailed = onFailed;
+			_onInterstitialOpened = onOpened;
+			_interstitialAd = GetInterstitial(adUnitID);
+			
 			RemoveInterstitialListeners();
 			_interstitialAd.OnAdOpening += OnInterstitialOpened;					
 			_interstitialAd.OnAdClosed += OnInterstitialClosed;
@@ -376,7 +376,12 @@ namespace Galnovia.Ads
         private void PreloadFreshInterstitial(InterstitialAd interstitial)
         {
 			string id = _cachedInterstitials.GetIDOf(interstitial);
+			int numFailedLoads = _cachedInterstitials.GetNumFailedLoads(interstitial);
+			InterstitialAd current = _interstitialAd != interstitial ? _interstitialAd : null;
+			_interstitialAd = interstitial;
             NullInterstitial();
+			_interstitialAd = current;
+			_cachedInterstitials.Add(id, new InterstitialAd(id), numFailedLoads);
 			LoadInterstitial(id);
         }
 		
@@ -453,11 +458,11 @@ namespace Galnovia.Ads
 				_numFailedLoads = new List<int>();
 			}
 			
-			public void Add(string id, InterstitialAd interstitial)
+			public void Add(string id, InterstitialAd interstitial, int numFailedLoads = 0)
 			{
 				_ids.Add(id);
 				_interstitials.Add(interstitial);
-				_numFailedLoads.Add(0);
+				_numFailedLoads.Add(numFailedLoads);
 			}
 			
 			public bool Contain(string id)
@@ -623,6 +628,7 @@ namespace Galnovia.Ads
         {
             _bannerLoading = false;
             _bannerLoaded = false;
+            _bannerHidden = true;
 			if (_bannerView != null)
             {
 				_bannerView.OnAdLoaded -= HandleBannerLoaded;
@@ -640,6 +646,7 @@ namespace Galnovia.Ads
 			if (_bannerView == null)
 			{
                 LoadBanner(unitID);
+				_bannerHidden = false;
 				return;
             }
 
@@ -753,6 +760,8 @@ namespace Galnovia.Ads
 				// Wait for preloading to finish				
 				DDebug.Log("Show rewarded ad - already preloading", DEBUG_LOG_TAG);
 				_displayAdAfterPreloading = true;
+				_rewardedAd.OnAdLoaded -= OnRewardedLoaded;
+				_rewardedAd.OnAdFailedToLoad -= OnRewardedFailed;
 				return;
             }
             else if (_isRewardedLoaded)
