@@ -394,7 +394,7 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
         ObscuredPrefs.SetDouble(PREFSNAME_PLAYER_EXPERIENCE, _playerExperience);
         // Past the last level in the table experience still builds up, but no further level-ups
         // happen.
-        if (_playerLevel < ProgressInfo.PlayerLevels.Length - 1 && _playerExperience >= ProgressInfo.PlayerLevels[_playerLevel + 1].WholeExperienceRequired)
+        while (_playerLevel < ProgressInfo.PlayerLevels.Length - 1 && _playerExperience >= ProgressInfo.PlayerLevels[_playerLevel + 1].WholeExperienceRequired)
         {
             _previousPlayerLevel = _playerLevel;
             _playerLevel++;
@@ -408,7 +408,7 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
             }
         }
 
-        if (_currentInGameUI != null)
+        if (_currentFightManager != null && _currentInGameUI != null)
         {
             _currentFightManager.SpawnExperienceComm(fromMergingNewItem, position);
         }

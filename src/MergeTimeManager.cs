@@ -82,8 +82,8 @@ public class MergeTimeManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The repeating entry is never removed: the inner runs call FinishCoroutine for the same id,
-    /// which drops the key while repeats continue, so the id can be registered again.
+    /// The repeating entry is never removed: the inner runs get no id, so the id stays taken while
+    /// repeats continue.
     /// </summary>
     public static void RunRepeatlyAfter(float seconds, float repeatAfter, string id, TimeMode timeMode, Action action)
     {
@@ -106,9 +106,8 @@ public class MergeTimeManager : MonoBehaviour
 
     public static double GetTimestamp(DateTime fromDate)
     {
-        // A Local kind is not converted to UTC before subtracting, so the result depends on the
-        // date's Kind.
-        return fromDate.Subtract(s_epoch).TotalSeconds;
+        // A Local or Unspecified kind is converted to UTC before subtracting.
+        return fromDate.ToUniversalTime().Subtract(s_epoch).TotalSeconds;
     }
 
     public static DateTime GetDateFromTimestamp(double timeStamp)
@@ -176,19 +175,19 @@ public class MergeTimeManager : MonoBehaviour
 
     private IEnumerator ScaledRepeatedTimedFunc(float destTime, float interval, string id, Action action)
     {
-        yield return StartCoroutine(ScaledTimedFunc(destTime, id, action));
+        yield return StartCoroutine(ScaledTimedFunc(destTime, null, action));
         while (true)
         {
-            yield return StartCoroutine(ScaledTimedFunc(_timeSinceStart + interval, id, action));
+            yield return StartCoroutine(ScaledTimedFunc(_timeSinceStart + interval, null, action));
         }
     }
 
     private IEnumerator UnscaledRepeatedTimedFunc(float destTime, float interval, string id, Action action)
     {
-        yield return StartCoroutine(UnscaledTimedFunc(destTime, id, action));
+        yield return StartCoroutine(UnscaledTimedFunc(destTime, null, action));
         while (true)
         {
-            yield return StartCoroutine(UnscaledTimedFunc(_unscaledTimeSinceStart + interval, id, action));
+            yield return StartCoroutine(UnscaledTimedFunc(_unscaledTimeSinceStart + interval, null, action));
         }
     }
 
@@ -211,7 +210,7 @@ public class MergeTimeManager : MonoBehaviour
 
     private void FinishCoroutine(string id)
     {
-        if (_instance._coroutines.ContainsKey(id))
+        if (id != null && _instance._coroutines.ContainsKey(id))
         {
             _instance._coroutines.Remove(id);
         }

@@ -286,9 +286,15 @@ namespace MergeFight.Tests {
             Engine.Run(1.1f);
             MergeTimeManager.RunOnceAfter(0.5f, "id", MergeTimeManager.TimeMode.SCALED_TIME, () => ran.Add("third"));
             Engine.Run(0.6f);
+            int repeats = 0;
+            MergeTimeManager.RunRepeatlyAfter(0.5f, 0.5f, "repeat", MergeTimeManager.TimeMode.SCALED_TIME, () => repeats++);
+            Engine.Run(0.6f);
+            MergeTimeManager.RunRepeatlyAfter(0.5f, 0.5f, "repeat", MergeTimeManager.TimeMode.SCALED_TIME, () => repeats++);
+            Engine.Run(0.8f);
 
             Assert.Equal(new[] { "first", "third" }, ran);
-            Assert.Equal(new[] { "Coroutine with same id exist" }, Errors);
+            Assert.Equal(2, repeats);
+            Assert.Equal(new[] { "Coroutine with same id exist", "Coroutine with same id exist" }, Errors);
         }
 
         [Fact]
@@ -302,6 +308,16 @@ namespace MergeFight.Tests {
             Assert.Equal(stamp, MergeTimeManager.GetTimeStampForKey("stamp"));
             Assert.Equal(DateTimeKind.Local, MergeTimeManager.GetTimeStampForKey("stamp").Kind);
             Assert.Equal(default(DateTime), MergeTimeManager.GetTimeStampForKey("never saved"));
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try {
+                Assert.Equal(stamp, MergeTimeManager.GetDateFromTimestamp(MergeTimeManager.GetTimestamp(stamp)));
+            }
+            finally {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
             Assert.Empty(Errors);
         }
 

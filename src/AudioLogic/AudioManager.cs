@@ -132,7 +132,7 @@ namespace AudioLogic
                 // The first pass creates a source in the first empty slot. Only once no slot is
                 // empty does the second pass look for an idle one. If every slot is busy, the
                 // sound is dropped.
-                for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+                for (int index = 0; index < efxSourceCommon.Length; index++)
                 {
                     if (efxSourceCommon[index] == null)
                     {
@@ -146,7 +146,7 @@ namespace AudioLogic
                     }
                 }
 
-                for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+                for (int index = 0; index < efxSourceCommon.Length; index++)
                 {
                     if (efxSourceCommon[index].isPlaying == false)
                     {
@@ -229,7 +229,7 @@ namespace AudioLogic
             // first null. StopSounds and ResumeSounds depend on this when they stop at the first
             // null. A slot that already holds the same clip is restarted with a fresh pitch
             // instead of taking a new slot.
-            for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+            for (int index = 0; index < efxSourceCommon.Length; index++)
             {
                 if (efxSourceCommon[index] == null)
                 {
@@ -253,7 +253,7 @@ namespace AudioLogic
 
             // Reached only when no slot is empty and none holds this clip. The idle slot keeps its
             // previous loop flag and mixer group.
-            for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+            for (int index = 0; index < efxSourceCommon.Length; index++)
             {
                 if (efxSourceCommon[index].isPlaying == false)
                 {
@@ -300,7 +300,7 @@ namespace AudioLogic
             // resumes at the same position.
             _isPlayerWantSound = false;
 
-            for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+            for (int index = 0; index < efxSourceCommon.Length; index++)
             {
                 if (efxSourceCommon[index] != null)
                 {
@@ -331,7 +331,7 @@ namespace AudioLogic
         public void ResumeSounds()
         {
             _isPlayerWantSound = true;
-            for (int index = 0; index < efxSourceCommon.Length - 1; index++)
+            for (int index = 0; index < efxSourceCommon.Length; index++)
             {
                 if (efxSourceCommon[index] != null)
                 {
