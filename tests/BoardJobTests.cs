@@ -9,7 +9,7 @@ using Xunit;
 namespace MergeFight.Tests {
     public class BoardJobTests : GameTest {
         const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-        const int Empty = -1, Garnet = 5, Top = 11;
+        const int Empty = -1, Garnet = 5, Top = 11, Order = 4000000;
 
         [Fact]
         public void FreeChestsOpenIntoGemsAndEqualGemsMergeUpToANewGemThatTheHeroWields() {
@@ -71,6 +71,40 @@ namespace MergeFight.Tests {
             Assert.Contains(views, i => i.Row == 1 && i.Column == 2 && i.Level == 0);
             Assert.Contains(views, i => i.Row == empty.row && i.Column == empty.col && i.Level == 1);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AnEmptyBoardGivesNoDamageWhenTheHighestGemSetsIt() {
+            Boot(1);
+            typeof(Fight.FightManager).GetField("_DamageIsSumOfAllItems", Private).SetValue(GameLogic.CurrentFightManager, false);
+
+            Assert.Equal(0, GameLogic.CurrentMergeManager.CurrentWeaponDamage);
+        }
+
+        [Fact]
+        public void AChestFlyingFromTheFightForTwoSecondsLandsOnItsCell() {
+            SavedGame(0, Empty, Empty, Empty, Empty, Empty, Garnet);
+            Boot(1);
+            typeof(MergeManager).GetField("_LootBoxFlyingDuration", Private).SetValue(GameLogic.CurrentMergeManager, 2f);
+
+            GameLogic.CurrentMergeManager.SpawnNewItemFromLoot(new Vector3(5, 8, 0));
+            Do("wait 2.5");
+
+            var chest = Engine.FindAll<MergeItem>().Single(i => i.gameObject.activeInHierarchy && i.MyMergeCellType == MergeCellType.BOX);
+            Assert.True(Vector2.Distance((Vector2)typeof(MergeItem).GetField("_targetGridPos", Private).GetValue(chest), chest.transform.position) < 0.001f);
+        }
+
+        [Fact]
+        public void AGemMovedToWhereItStandsCallsBackWhenTheMoveEnds() {
+            SavedGame(0, Empty, Empty, Empty, Empty, Empty, Garnet);
+            Boot(1);
+            var gem = Find<MergeItem>();
+            int reached = 0;
+
+            gem.MoveTo(gem.transform.position, MergeItem.AnimationSpeed.NORMAL, () => reached++);
+            Do("wait 0.1");
+
+            Assert.Equal(1, reached);
         }
 
         [Fact]
@@ -272,6 +306,20 @@ namespace MergeFight.Tests {
         }
 
         [Fact]
+        public void AChestAboveTheUpgradeCapOffersOnlyTheClaim() {
+            SavedGame(0, Empty, Empty, Empty, Empty, Order + Garnet, Garnet);
+            Boot(1);
+
+            Do("tap 1 1");
+
+            Assert.True(IsActive("ChestUpgradePopup"));
+            Assert.False(IsActive("ChestUpgradeWatchAdButton"));
+            Do("press ChestUpgradeClaimButton");
+            Assert.Equal(new MergeCellVO(MergeCellType.ITEM, Garnet), Cell(1, 1));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void TheBackButtonClosesThePopupThenTheShopThenAsksToQuit() {
             SavedGame(0, Empty, Empty, Empty, Empty, Empty, Garnet);
             Boot(1);
@@ -320,7 +368,8 @@ namespace MergeFight.Tests {
         }
 
         // A saved game made beforehand: the tutorial done, the gold, the experience of a player who merged this far (player
-        // level 4 of 5, far from the next level-up popup) and the 2x3 board's cells row by row (a gem's level, or Empty).
+        // level 4 of 5, far from the next level-up popup) and the 2x3 board's cells row by row (a gem's level, an order chest's
+        // Order + level, or Empty).
         static void SavedGame(double gold, params int[] cells) {
             ObscuredPrefs.SetInt(MergeManager.PREFSNAME_TUTORIAL_STEP, 7);
             ObscuredPrefs.SetDouble(GameLogic.PREFSNAME_GOLD_AMOUNT, gold);

@@ -38,6 +38,23 @@ namespace MergeFight.Tests {
         }
 
         [Fact]
+        public void AscendingLeavesAGrownGridAtItsFirstSizeAndNoQueuedDrops() {
+            var core = NewCore();
+            core.AddExtraCell();
+            core.RequestNextDrop(MergeCellType.ORDER, 3);
+
+            core.AscendUp();
+
+            var grid = Field(core, "_gridData");
+            var cells = (int[,])grid.GetType().GetMethod("GetGrid").Invoke(grid, null);
+            Assert.Equal((2, 3), (cells.GetLength(0), cells.GetLength(1)));
+            Assert.Equal(0, ((MergeDropQueue)Field(core, "_dropQueue")).Count);
+        }
+
+        private static object Field(MergeLogicCore core, string name) =>
+            typeof(MergeLogicCore).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(core);
+
+        [Fact]
         public void TheDropQueueComesBackAfterARestartInOrder() {
             var queue = new MergeDropQueue();
             queue.Enqueue(new MergeCellVO(MergeCellType.ORDER, 3));

@@ -25,7 +25,7 @@ namespace MergeFight.Tests {
         [Theory]
         [InlineData(5460, "1h 31min")]
         [InlineData(125, "2min 5s")]
-        public void LabeledModeShowsHoursOnlyAboveAnHour(float seconds, string shown) {
+        public void LabeledModeShowsHoursFromAnHourUp(float seconds, string shown) {
             _timer.SetTimer(seconds, _text, MergeTimerDisplay.DisplayMode.labeled);
 
             Assert.Equal(shown, _text.text);

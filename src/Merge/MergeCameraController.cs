@@ -100,9 +100,9 @@ namespace Merge {
             _touchBegan = touch;
             //Checking UI presence - just ignore
             var tmpObjects = new System.Collections.Generic.List<RaycastResult>();
-            // The pointer data is created without a position, so this check does not use where the
-            // touch landed; any hit makes the whole touch inactive until it ends.
+            // Any hit makes the whole touch inactive until it ends.
             PointerEventData pointer = new PointerEventData(EventSystem.current);
+            pointer.position = touch.position;
             EventSystem.current.RaycastAll(pointer, tmpObjects);
             if (tmpObjects.Count > 0) {
                 touchActive = false;

@@ -64,8 +64,8 @@ namespace Merge {
             _targetLevel = _targetItem.MyInsideScriptable(0).Level + _levelUpPerAd;
 
             // Three outcomes: a full upgrade by _levelUpPerAd, a partial upgrade up to the cap of
-            // highest level minus _maxItemOffset, or claim only when already at the cap or out of
-            // ads.
+            // highest level minus _maxItemOffset, or claim only when already at or above the cap or
+            // out of ads.
             if (_watchedAdsCount < _maxAdAmount) {
                 // For example, at level 3 with a step of 2, a highest level of 8 and an offset of
                 // 2, the cap is 6, so 5 is allowed.
@@ -76,7 +76,7 @@ namespace Merge {
                     _ClaimButton.SetActive(false);
                 }
                 else {
-                    if (_targetItem.MyInsideScriptable(0).Level == GameLogic.CurrentMergeManager.ItemsHighestLevel - _maxItemOffset) {
+                    if (_targetItem.MyInsideScriptable(0).Level >= GameLogic.CurrentMergeManager.ItemsHighestLevel - _maxItemOffset) {
                         _targetLevel = _targetItem.MyInsideScriptable(0).Level;
                         // MergeableItems is indexed directly by level here, so index and level
                         // must match.

@@ -80,11 +80,12 @@ namespace Merge
             _itemsLevelsStrings = itemsLevelsList == string.Empty ? new List<string>() :
                                 new List<string>(itemsLevelsList.Split(new[] { MergeDropQueue.LIST_SEPARATOR }, System.StringSplitOptions.RemoveEmptyEntries));
 
-            // On a length mismatch the queue stays empty, but the string lists keep their loaded
-            // contents.
+            // On a length mismatch the queue and both string lists start empty.
             if (_cellTypesStrings.Count != _itemsLevelsStrings.Count)
             {
                 Debug.LogError("Sth went seriously wrong saving drop queue");
+                _cellTypesStrings.Clear();
+                _itemsLevelsStrings.Clear();
                 return;
             }
             for (int index = 0; index < _cellTypesStrings.Count; index++)
@@ -120,10 +121,13 @@ namespace Merge
         }
 
         /// <summary>
-        /// Clears only the saved strings; the in-memory queue and lists are left as they are.
+        /// Clears the saved strings along with the in-memory queue and lists.
         /// </summary>
         public void AscendUp()
         {
+            _queue.Clear();
+            _cellTypesStrings.Clear();
+            _itemsLevelsStrings.Clear();
             ObscuredPrefs.SetString(CELL_TYPES_LIST_KEY, string.Empty);
             ObscuredPrefs.SetString(ITEMS_LEVELS_LIST_KEY, string.Empty);
         }

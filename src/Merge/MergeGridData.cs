@@ -74,12 +74,13 @@ namespace Merge
         }
 
         /// <summary>
-        /// Resets the saved size and cells, but _grid keeps its old array and old dimensions.
+        /// Resets the size and cells, both in _grid and saved.
         /// </summary>
         public void AscendUp()
         {
             _numRows = INITIAL_GRID_DIMENSIONS.row;
             _numColumns = INITIAL_GRID_DIMENSIONS.column;
+            _grid = new int[_numRows, _numColumns];
             ObscuredPrefs.SetInt(NUM_ROWS_KEY, _numRows);
             ObscuredPrefs.SetInt(NUM_COLUMNS_KEY, _numColumns);
             for (int rowIndex = 0; rowIndex < _numRows; rowIndex++)

@@ -152,12 +152,10 @@ namespace Merge
                 currentPos.x = Mathf.LerpUnclamped(startWorldPos.x, _targetGridPos.x, _FlyXCurve.Evaluate(eval));
                 currentPos.y = Mathf.LerpUnclamped(startWorldPos.y, _targetGridPos.y, _FlyYCurve.Evaluate(eval));
                 transform.position = currentPos;
-                // Scale is read at t, not eval, and the loop ends when t reaches 1 second
-                // regardless of duration.
-                transform.localScale = _startScale * _FlyScaleCurve.Evaluate(t);
+                transform.localScale = _startScale * _FlyScaleCurve.Evaluate(eval);
                 yield return null;
             }
-            while (t<1f);
+            while (eval<1f);
 
             Arrived(false);
             yield return null;
@@ -321,11 +319,12 @@ namespace Merge
             _onReachDestination = onFinish;
             _Collider.enabled = false;
             // Stops within 0.01 units, then FinishMoveCoroutine snaps to the exact destination.
-            while (Vector2.Distance(transform.position, position) > 0.01f)
+            do
             {
                 transform.position = Vector2.Lerp(transform.position, position, Time.deltaTime * (15 * (int)speed));
                 yield return null;
             }
+            while (Vector2.Distance(transform.position, position) > 0.01f);
             FinishMoveCoroutine();
         }
 

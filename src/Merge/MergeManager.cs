@@ -76,7 +76,7 @@ namespace Merge
 					return damageCalculation;
 				}
 				else 
-					return _MergeableItems.MergeableItems[_core.GetGridItemHighestLevel()].Damage;
+					return CurrentWeapon != null ? CurrentWeapon.Damage : 0;
 			}
 		}
 		public MergeableItemsContainer	MergeableItems			{ get { return _MergeableItems; 																} }

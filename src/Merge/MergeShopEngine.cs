@@ -179,10 +179,9 @@ namespace Merge
                 return ShoppingResult.noSuchItemFound;
             }
 
-            // Owned plus ordered are counted against the limit, but the requested amount is not
-            // added, so one call can exceed numAvailable.
-            int totalNum = GetNumOwnedItems(shopItemVO.id) + GetNumOrderedItems(shopItemVO.id);
-            if (totalNum >= shopItemVO.numAvailable)
+            // Owned plus ordered plus the requested amount are counted against the limit.
+            int totalNum = GetNumOwnedItems(shopItemVO.id) + GetNumOrderedItems(shopItemVO.id) + amount;
+            if (totalNum > shopItemVO.numAvailable)
             {
                 return ShoppingResult.allAvailableAlreadyAcquired;
             }

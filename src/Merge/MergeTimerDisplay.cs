@@ -105,8 +105,8 @@ namespace Merge
 
             if (_displayMode == DisplayMode.labeled)
             {
-                // Hours are shown only above one hour; exactly 3600 s shows as "0min 0s".
-                if (timeLeftSeconds / 3600F > 1F)
+                // Hours are shown from one hour up; exactly 3600 s shows as "1h 0min".
+                if (timeLeftSeconds / 3600F >= 1F)
                     _timeDisplay.text = _prefix + string.Format("{00}", (timeLeftSeconds / 3600)) + "h " + string.Format("{00}", (timeLeftSeconds / 60 % 60)) + "min";
                 else
                     _timeDisplay.text = _prefix + string.Format("{00}", (timeLeftSeconds / 60 % 60)) + "min " + string.Format("{00}", (timeLeftSeconds % 60)) + "s";

@@ -7,6 +7,8 @@ namespace UnityEngine.EventSystems {
     }
 
     public class PointerEventData {
+        public Vector2 position { get; set; }
+
         public PointerEventData(EventSystem eventSystem) {
         }
     }
