@@ -294,8 +294,12 @@ namespace MergeFight.Tests {
             Do("press FightButton");
         }
 
-        // A player in a long fight: closes what the fight opens, taps the fight button, opens chests and merges two equal gems.
+        // A player in a long fight: closes what the fight opens, taps the fight button, opens chests and merges two equal gems;
+        // the world change's full-screen cover takes no touches through to the board.
         static void Play() {
+            if (IsActive("WorldUpCover")) {
+                return;
+            }
             foreach (var close in new[] { "LevelUpCloseButton", "AdvanceCloseButton", "ChestUpgradeCloseButton" }) {
                 if (IsActive(close)) {
                     Do("press " + close);
