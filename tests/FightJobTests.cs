@@ -231,7 +231,8 @@ namespace MergeFight.Tests {
 
             Assert.True(GameLogic.CurrentFightManager.CurrentEnemy.IsBoss);
             Assert.True(IsActive("IdleMoneyPopup"));
-            // 30 minutes give 360 (worked out as above) over the boss's 150 HP times its 60 gold would be 144; the encounter before it is a goblin (120) or an orc (112).
+            // 30 minutes give 360 (worked out as above); over the boss's 150 HP times its 60 gold that would be 144, but the encounter
+            // before it is a goblin (120) or an orc (112).
             Assert.Contains(Text("IdleMoneyAmount"), new[] { "120", "112" });
             Assert.Empty(Errors);
         }
