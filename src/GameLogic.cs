@@ -91,8 +91,8 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
             {
                 // Progress inside the current level, e.g. 150 total against 100 for this level and
                 // 200 for the next gives 0.25.
-                var levelAbsoluteExperience = (double)_playerExperience - CurrentPlayerLevel.WholeExperienceRequired;
-                var nextLevelsExperience = (double)ProgressInfo.PlayerLevels[_playerLevel + 1].ExperienceRequired;
+                var levelAbsoluteExperience = _playerExperience - CurrentPlayerLevel.WholeExperienceRequired;
+                var nextLevelsExperience = ProgressInfo.PlayerLevels[_playerLevel + 1].ExperienceRequired;
                 var fillAmount = 1f * ((float)levelAbsoluteExperience / (float)nextLevelsExperience);
                 return fillAmount;
             }
