@@ -116,8 +116,7 @@ public class FirebaseRemoteConfig : MonoBehaviour
 
     public static ConfigValue GetConfigValue(string key)
     {
-        ConfigValue value = Firebase.RemoteConfig.FirebaseRemoteConfig.GetValue(key);
-        return value;
+        return Firebase.RemoteConfig.FirebaseRemoteConfig.GetValue(key);
     }
 
     private void FetchData()
@@ -125,7 +124,7 @@ public class FirebaseRemoteConfig : MonoBehaviour
         // The continuation runs whether the fetch fails or succeeds, and Loom hands it to the main
         // thread; the fetched values are activated either way, so cached values become active.
         Loom.Initialize();
-        System.Threading.Tasks.Task fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(ante => Loom.QueueOnMainThread(FinishFetch));
+        Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(ante => Loom.QueueOnMainThread(FinishFetch));
     }
 
     private void FinishFetch()

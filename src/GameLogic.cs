@@ -93,8 +93,7 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
                 // 200 for the next gives 0.25.
                 var levelAbsoluteExperience = _playerExperience - CurrentPlayerLevel.WholeExperienceRequired;
                 var nextLevelsExperience = ProgressInfo.PlayerLevels[_playerLevel + 1].ExperienceRequired;
-                var fillAmount = 1f * ((float)levelAbsoluteExperience / (float)nextLevelsExperience);
-                return fillAmount;
+                return 1f * ((float)levelAbsoluteExperience / (float)nextLevelsExperience);
             }
             else
                 return 0;    
@@ -118,9 +117,8 @@ public class GameLogic : MonoSingleton<GameLogic>, ICoroutable
             // Screen.dpi can be 0 on some devices, which makes these values infinite or NaN.
             float screenWidth = Screen.width / Screen.dpi;
             float screenHeight = Screen.height / Screen.dpi;
-            float diagonalInches = Mathf.Sqrt(Mathf.Pow(screenWidth, 2) +
+            return Mathf.Sqrt(Mathf.Pow(screenWidth, 2) +
             Mathf.Pow(screenHeight, 2));
-            return diagonalInches;
         }
     }
 
