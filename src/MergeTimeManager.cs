@@ -123,10 +123,10 @@ public class MergeTimeManager : MonoBehaviour
 
     public static DateTime GetTimeStampForKey(string key)
     {
-        string timstString = ObscuredPrefs.GetString(key, string.Empty);
+        string timeStampString = ObscuredPrefs.GetString(key, string.Empty);
 
         // An empty value returns default(DateTime); a malformed string throws from long.Parse.
-        return string.IsNullOrEmpty(timstString) ? s_defaultDate : DateTime.FromBinary(long.Parse(timstString));
+        return string.IsNullOrEmpty(timeStampString) ? s_defaultDate : DateTime.FromBinary(long.Parse(timeStampString));
     }
 
     #endregion
