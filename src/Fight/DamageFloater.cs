@@ -21,7 +21,7 @@ namespace Fight {
             _Text.color = color;
             gameObject.SetActive(true);
             // Picks the blend or variant of the float animation, for example 0 to 3.
-            _MainAnimator.SetFloat("AnimationType", (float)animation);
+            _MainAnimator.SetFloat("AnimationType", animation);
             _MainAnimator.Update(0.0001f);
         }
 
