@@ -864,7 +864,6 @@ namespace Fight
 			SpawnEnemy(0.01f);
 		}
 		
-		private static System.Action cs;
 		public void AscendUp()
 		{
 		}
