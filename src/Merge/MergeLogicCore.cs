@@ -583,15 +583,15 @@ namespace Merge
         /// <summary>
         /// skipGridData is meant only for in-session PLACEHOLDER cells that cannot be encoded.
         /// </summary>
-        private void SetCell(int row, int column, MergeCellVO MergeCellVO, bool skipGridData = false)
+        private void SetCell(int row, int column, MergeCellVO cellVO, bool skipGridData = false)
         {
             if (!skipGridData)
             {
-                int itemValue = MergeCellVO2GridCellValue(MergeCellVO);
+                int itemValue = MergeCellVO2GridCellValue(cellVO);
                 _gridData.SetCellValue(new MergeGridPosition(row, column), itemValue);
             }
 
-            _allCellsData[row, column] = new MergeCellData(MergeCellVO);
+            _allCellsData[row, column] = new MergeCellData(cellVO);
         }
 
         private void SetCell(int row, int column, MergeCellData cellData)
@@ -606,46 +606,46 @@ namespace Merge
         /// Inverse of the decoding above. Levels must stay below 1,000,000 or they overlap the next
         /// type band.
         /// </summary>
-        private int MergeCellVO2GridCellValue(MergeCellVO MergeCellVO)
+        private int MergeCellVO2GridCellValue(MergeCellVO cellVO)
         {
-            if (MergeCellVO.type == MergeCellType.EMPTY)
+            if (cellVO.type == MergeCellType.EMPTY)
             {
                 return -1;
             }
 
-            if (MergeCellVO.type == MergeCellType.NONE)
+            if (cellVO.type == MergeCellType.NONE)
             {
                 return -2;
             }
 
-            if (MergeCellVO.type == MergeCellType.BOX)
+            if (cellVO.type == MergeCellType.BOX)
             {
-                return 1000000 + MergeCellVO.itemLevel;
+                return 1000000 + cellVO.itemLevel;
             }
 
-            if (MergeCellVO.type == MergeCellType.BONUS)
+            if (cellVO.type == MergeCellType.BONUS)
             {
-                return 2000000 + MergeCellVO.itemLevel;
+                return 2000000 + cellVO.itemLevel;
             }
 
-            if (MergeCellVO.type == MergeCellType.GIFT)
+            if (cellVO.type == MergeCellType.GIFT)
             {
-                return 3000000 + MergeCellVO.itemLevel;
+                return 3000000 + cellVO.itemLevel;
             }
 
-            if (MergeCellVO.type == MergeCellType.ORDER)
+            if (cellVO.type == MergeCellType.ORDER)
             {
-                return 4000000 + MergeCellVO.itemLevel;
+                return 4000000 + cellVO.itemLevel;
             }
 
-            if (MergeCellVO.type == MergeCellType.PLACEHOLDER)
+            if (cellVO.type == MergeCellType.PLACEHOLDER)
             {
                 // A placeholder reaching here means a reserved cell was about to be saved, so this
                 // fails loudly instead of saving it.
                 throw new Exception("Should never attempt to convert this to savable data. This type is temporary for current session");
             }
 
-            return MergeCellVO.itemLevel;
+            return cellVO.itemLevel;
         }
 
         #endregion //LayoutManipulation

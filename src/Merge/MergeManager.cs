@@ -867,22 +867,22 @@ namespace Merge
 		/// Dictionary.Add throws on a duplicate key, so an item must be unregistered before it is
 		/// registered again.
 		/// </summary>
-		void RegisterNewItem(MergeItem item, MergeGridPosition MergeGridPosition)
+		void RegisterNewItem(MergeItem item, MergeGridPosition position)
 		{
-			items.Add(MergeGridPosition, item);
-			itemsPosition.Add(item, MergeGridPosition);
+			items.Add(position, item);
+			itemsPosition.Add(item, position);
 		}
 
-		void UnregisterItem(MergeItem item, MergeGridPosition MergeGridPosition)
+		void UnregisterItem(MergeItem item, MergeGridPosition position)
 		{
-			items.Remove(MergeGridPosition);
+			items.Remove(position);
 			itemsPosition.Remove(item);
 		}
 
 		void UnregisterItem(MergeItem item)
 		{
-			MergeGridPosition MergeGridPosition = itemsPosition[item];
-			items.Remove(MergeGridPosition);
+			MergeGridPosition position = itemsPosition[item];
+			items.Remove(position);
 			itemsPosition.Remove(item);
 		}
 
