@@ -528,8 +528,8 @@ namespace Merge
                 }
             }
 
-            int idx0bef;
-            int idx1aft;
+            int higherIndex;
+            int lowerIndex;
 
             int maxIndex = (rows ? _numColumns : _numRows);
 
@@ -540,24 +540,24 @@ namespace Merge
             {
                 if (isEven)
                 {
-                    idx0bef = i;
+                    higherIndex = i;
                 }
                 else
                 {
-                    idx0bef = i + 1;
+                    higherIndex = i + 1;
                 }
 
-                idx1aft = centerIndex - (i - centerIndex) - 1;
+                lowerIndex = centerIndex - (i - centerIndex) - 1;
 
 
-                blankCell = rows ? new MergeGridPosition(_numRows - 1, idx1aft) : new MergeGridPosition(idx1aft, _numColumns - 1);
+                blankCell = rows ? new MergeGridPosition(_numRows - 1, lowerIndex) : new MergeGridPosition(lowerIndex, _numColumns - 1);
 
                 if (_allCellsData[blankCell.row, blankCell.column].cellVO.type == MergeCellType.NONE)
                 {
                     return blankCell;
                 }
 
-                blankCell = rows ? new MergeGridPosition(_numRows - 1, idx0bef) : new MergeGridPosition(idx0bef, _numColumns - 1);
+                blankCell = rows ? new MergeGridPosition(_numRows - 1, higherIndex) : new MergeGridPosition(higherIndex, _numColumns - 1);
 
                 if (_allCellsData[blankCell.row, blankCell.column].cellVO.type == MergeCellType.NONE)
                 {

@@ -155,10 +155,10 @@ namespace Merge
 		/// </summary>
 		private void Start()
 		{
-			int initialCells = 5;
-			int totalCells = 6 + 3;
-			int itemTypesCount = 4;
-			_core = new MergeLogicCore(this, _MergeableItems.MergeableItems.ToArray(), initialCells, totalCells, itemTypesCount, OnNewCellAdded, OnNewItemLevelUnlocked);
+			int numBoxesToBonus = 5;
+			int bonusMaxLevel = 6 + 3;
+			int bonusMaxLevelOffset = 4;
+			_core = new MergeLogicCore(this, _MergeableItems.MergeableItems.ToArray(), numBoxesToBonus, bonusMaxLevel, bonusMaxLevelOffset, OnNewCellAdded, OnNewItemLevelUnlocked);
 			_mergeableItemsShop = new MergeableItemsShop(_MergeableItems.MergeableItems, 1, GetMergeableItemsShopLevel(), _MergeableItemsPricesCoefficient);
 			GameLogic.CurrentInGameUI.InitializeMergableItemsShopController(_mergeableItemsShop, GetMergableItemsForAd(), OnBuyMergableItemButtonClick, OnTryingToBuyNotAffordableItem, OnTryingToBuyLockedItem, OnMergableItemForAdClick);
 
@@ -786,13 +786,13 @@ namespace Merge
 			}
 		}
 
-		public void ShopTimedGift(int itemID)
+		public void ShopTimedGift(int itemLevel)
 		{
-			_core.RequestNextDrop(MergeCellType.GIFT, itemID);
+			_core.RequestNextDrop(MergeCellType.GIFT, itemLevel);
 			MergeItem newItem;
 			Vector2 newitemPosition;
 			SpawnNewItem(out newItem, out newitemPosition);
-			GameAnalyticsWrapper.Event_ShopTimedGiftClaimed(itemID);
+			GameAnalyticsWrapper.Event_ShopTimedGiftClaimed(itemLevel);
 		}
 
 		/// <summary>
@@ -889,27 +889,27 @@ namespace Merge
 		public void ItemLeftOnPosition(MergeGridPosition position)
 		{
 			if (_currentlySelectedItem && !_paused) {
-				int srcRow = position.row;
-				int srcCol = position.column;
-				MergeGridPosition destMergeGridPosition = new MergeGridPosition();
+				int destRow = position.row;
+				int destCol = position.column;
+				MergeGridPosition srcPosition = new MergeGridPosition();
 				// сделал таким, так как в некоторых случаях itemsPosition пустой и соответственно вылетает ошибка
 				if (itemsPosition != null) {
 					if (itemsPosition.ContainsKey(_currentlySelectedItem))
-						destMergeGridPosition = itemsPosition[_currentlySelectedItem];
+						srcPosition = itemsPosition[_currentlySelectedItem];
 					else 
 						return;
 				}  else
 					return;
 
 				MergeItem destItem = items.ContainsKey(position) ? items[position] : null;
-				MergeCellVO srcCell	= _core.GetMergeCellVOAt(srcRow, srcCol);
-				MergeCellVO destCell = _core.GetMergeCellVOAt(destMergeGridPosition.row, destMergeGridPosition.column);
+				MergeCellVO destCell	= _core.GetMergeCellVOAt(destRow, destCol);
+				MergeCellVO srcCell = _core.GetMergeCellVOAt(srcPosition.row, srcPosition.column);
 				// Dropping an item back on its own cell only animates it home, with no core
 				// change.
-				if (position != destMergeGridPosition) {
-					bool canMerge = destCell.type == MergeCellType.ITEM && srcCell.type == MergeCellType.ITEM && destCell.itemLevel == srcCell.itemLevel;
+				if (position != srcPosition) {
+					bool canMerge = srcCell.type == MergeCellType.ITEM && destCell.type == MergeCellType.ITEM && srcCell.itemLevel == destCell.itemLevel;
 					if (canMerge) {
-						MergeCells(destMergeGridPosition, position, _currentlySelectedItem, destItem);
+						MergeCells(srcPosition, position, _currentlySelectedItem, destItem);
 					} else {
 						MergeGridPosition prevPosition = itemsPosition[_currentlySelectedItem];
 						// When the core refuses the move, the item animates back to its previous
@@ -926,7 +926,7 @@ namespace Merge
 								RegisterNewItem(oldItem, oldPosition);
 								RegisterNewItem(otherItem, prevPosition);
 								oldItem.MoveTo(_Map.GetMapPosition(oldPosition), position.row, position.column, MergeItem.AnimationSpeed.NORMAL);
-								otherItem.MoveTo(_Map.GetMapPosition(prevPosition), destMergeGridPosition.row, destMergeGridPosition.column, MergeItem.AnimationSpeed.NORMAL);
+								otherItem.MoveTo(_Map.GetMapPosition(prevPosition), srcPosition.row, srcPosition.column, MergeItem.AnimationSpeed.NORMAL);
 								oldItem.OnItemReleased();
 							} else {
 								_currentlySelectedItem.MoveTo(_Map.GetMapPosition(position), position.row, position.column, MergeItem.AnimationSpeed.NORMAL);

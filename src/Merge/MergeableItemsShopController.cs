@@ -684,9 +684,9 @@ namespace Merge
 
             for (int i=0; i<_itemsData.Length; i++)
             {
-                MergeableItemsShopEntry itemsShop = Instantiate(_ShopItem, _ItemsContainer.transform, false);
-                _allEntries[i] = itemsShop;
-                SetItemData(itemsShop, _itemsData[i]);
+                MergeableItemsShopEntry entry = Instantiate(_ShopItem, _ItemsContainer.transform, false);
+                _allEntries[i] = entry;
+                SetItemData(entry, _itemsData[i]);
             }
 
             CheckShopButtonAvailability();
