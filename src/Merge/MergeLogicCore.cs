@@ -173,32 +173,32 @@ namespace Merge
             MergeCellType type;
             int level = -1;
 
-            if (gridCellValue == -1)
+            if (gridCellValue == MergeGridData.CellType.EMPTY_CELL)
             {
                 type = MergeCellType.EMPTY;
             }
-            else if (gridCellValue == -2)
+            else if (gridCellValue == MergeGridData.CellType.NO_CELL)
             {
                 type = MergeCellType.NONE;
             }
-            else if (gridCellValue >= 1000000 && gridCellValue < 2000000)
+            else if (gridCellValue >= MergeGridData.CellType.BOX_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.BONUS_ITEM_OFFSET)
             {
-                level = gridCellValue - 1000000;
+                level = gridCellValue - MergeGridData.CellType.BOX_ITEM_OFFSET;
                 type = MergeCellType.BOX;
             }
-            else if (gridCellValue >= 2000000 && gridCellValue < 3000000)
+            else if (gridCellValue >= MergeGridData.CellType.BONUS_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.GIFT_ITEM_OFFSET)
             {
-                level = gridCellValue - 2000000;
+                level = gridCellValue - MergeGridData.CellType.BONUS_ITEM_OFFSET;
                 type = MergeCellType.BONUS;
             }
-            else if (gridCellValue >= 3000000 && gridCellValue < 4000000)
+            else if (gridCellValue >= MergeGridData.CellType.GIFT_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.ORDERED_ITEM_OFFSET)
             {
-                level = gridCellValue - 3000000;
+                level = gridCellValue - MergeGridData.CellType.GIFT_ITEM_OFFSET;
                 type = MergeCellType.GIFT;
             }
-            else if (gridCellValue >= 4000000)
+            else if (gridCellValue >= MergeGridData.CellType.ORDERED_ITEM_OFFSET)
             {
-                level = gridCellValue - 4000000;
+                level = gridCellValue - MergeGridData.CellType.ORDERED_ITEM_OFFSET;
                 type = MergeCellType.ORDER;
             }
             else
@@ -610,32 +610,32 @@ namespace Merge
         {
             if (cellVO.type == MergeCellType.EMPTY)
             {
-                return -1;
+                return MergeGridData.CellType.EMPTY_CELL;
             }
 
             if (cellVO.type == MergeCellType.NONE)
             {
-                return -2;
+                return MergeGridData.CellType.NO_CELL;
             }
 
             if (cellVO.type == MergeCellType.BOX)
             {
-                return 1000000 + cellVO.itemLevel;
+                return MergeGridData.CellType.BOX_ITEM_OFFSET + cellVO.itemLevel;
             }
 
             if (cellVO.type == MergeCellType.BONUS)
             {
-                return 2000000 + cellVO.itemLevel;
+                return MergeGridData.CellType.BONUS_ITEM_OFFSET + cellVO.itemLevel;
             }
 
             if (cellVO.type == MergeCellType.GIFT)
             {
-                return 3000000 + cellVO.itemLevel;
+                return MergeGridData.CellType.GIFT_ITEM_OFFSET + cellVO.itemLevel;
             }
 
             if (cellVO.type == MergeCellType.ORDER)
             {
-                return 4000000 + cellVO.itemLevel;
+                return MergeGridData.CellType.ORDERED_ITEM_OFFSET + cellVO.itemLevel;
             }
 
             if (cellVO.type == MergeCellType.PLACEHOLDER)
@@ -737,7 +737,7 @@ namespace Merge
 
         private void ClearCell(int row, int column) //is identical to calling SetCell with empty cell data
         {
-            _gridData.SetCellValue(new MergeGridPosition(row, column), -1);
+            _gridData.SetCellValue(new MergeGridPosition(row, column), MergeGridData.CellType.EMPTY_CELL);
             // Mutates the existing MergeCellData instead of replacing it. This relies on the value
             // type placed in that slot.
             _allCellsData[row, column].cellVO = new MergeCellVO(MergeCellType.EMPTY, -1);
@@ -748,32 +748,32 @@ namespace Merge
             MergeCellType type;
             int level = -1;
 
-            if (gridCellValue == -1)
+            if (gridCellValue == MergeGridData.CellType.EMPTY_CELL)
             {
                 type = MergeCellType.EMPTY;
             }
-            else if (gridCellValue == -2)
+            else if (gridCellValue == MergeGridData.CellType.NO_CELL)
             {
                 type = MergeCellType.NONE;
             }
-            else if (gridCellValue >= 1000000 && gridCellValue < 2000000)
+            else if (gridCellValue >= MergeGridData.CellType.BOX_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.BONUS_ITEM_OFFSET)
             {
-                level = gridCellValue - 1000000;
+                level = gridCellValue - MergeGridData.CellType.BOX_ITEM_OFFSET;
                 type = MergeCellType.BOX;
             }
-            else if (gridCellValue >= 2000000 && gridCellValue < 3000000)
+            else if (gridCellValue >= MergeGridData.CellType.BONUS_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.GIFT_ITEM_OFFSET)
             {
-                level = gridCellValue - 2000000;
+                level = gridCellValue - MergeGridData.CellType.BONUS_ITEM_OFFSET;
                 type = MergeCellType.BONUS;
             }
-            else if (gridCellValue >= 3000000 && gridCellValue < 4000000)
+            else if (gridCellValue >= MergeGridData.CellType.GIFT_ITEM_OFFSET && gridCellValue < MergeGridData.CellType.ORDERED_ITEM_OFFSET)
             {
-                level = gridCellValue - 3000000;
+                level = gridCellValue - MergeGridData.CellType.GIFT_ITEM_OFFSET;
                 type = MergeCellType.GIFT;
             }
-            else if (gridCellValue >= 4000000)
+            else if (gridCellValue >= MergeGridData.CellType.ORDERED_ITEM_OFFSET)
             {
-                level = gridCellValue - 4000000;
+                level = gridCellValue - MergeGridData.CellType.ORDERED_ITEM_OFFSET;
                 type = MergeCellType.ORDER;
             }
             else
