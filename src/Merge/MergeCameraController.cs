@@ -258,8 +258,7 @@ namespace Merge {
             var ray = _Camera.ScreenPointToRay(position);
             RaycastHit2D hit = Physics2D.Raycast(ray.origin, ray.direction, Mathf.Infinity, _RaycastLayermask);
             if (hit.transform != null) {
-                var raycastedObject = hit.transform.gameObject.GetComponent<T>();
-                return raycastedObject;
+                return hit.transform.gameObject.GetComponent<T>();
             }
             return null;
         }

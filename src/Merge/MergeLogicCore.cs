@@ -259,8 +259,6 @@ namespace Merge
         //for selling items
         public bool RemoveItemAt(int row, int column)
         {
-            MergeCellVO cellVo = _allCellsData[row, column].cellVO;
-
             // Clears without checking the type, so it also blanks EMPTY or PLACEHOLDER cells.
             // Callers must pass a real cell.
             ClearCell(row, column);
