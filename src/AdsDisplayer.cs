@@ -23,7 +23,6 @@ public class AdsDisplayer
     private MergeGenericPopup _loadingRewardedPopup;
     private MergeGenericPopup _commercialBreakPopup;
 
-    private static Action dl;
     #endregion
 
     public AdsDisplayer(ICoroutable coroutinesHost)
